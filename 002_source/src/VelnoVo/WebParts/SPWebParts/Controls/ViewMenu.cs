@@ -1,0 +1,11 @@
+using Microsoft.SharePoint.WebControls;
+
+namespace BraleTo.SharePoint.PeopleDirectory.WebParts 
+{
+    class ViewMenu : ToolBarMenuButton
+    {
+        public ViewMenu()
+        {
+        }
+    }
+}
