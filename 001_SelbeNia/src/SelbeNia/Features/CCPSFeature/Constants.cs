@@ -75,7 +75,7 @@ namespace VelnoVo
         {
             get
             {
-                return FeatureFolderPath + @"\CCPeopleDirectoryFarmInstaller" + @"\" + @"AppResources\VelnoVo";
+                return FeatureFolderPath + @"\VelnoVoFarmInstaller" + @"\" + @"AppResources\VelnoVo";
             }
         }
         //VelnoVo Site level Feature id.  

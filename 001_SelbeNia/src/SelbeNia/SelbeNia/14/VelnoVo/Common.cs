@@ -21,7 +21,7 @@ namespace VelnoVo
                         Directory.CreateDirectory(destFolder);
                     }
 
-                    var files = Directory.GetFiles(SPUtility.GetGenericSetupPath("template\\features") + @"\CCPeopleDirectoryFarmInstaller\AppResources\VelnoVo", "*.resx");
+                    var files = Directory.GetFiles(SPUtility.GetGenericSetupPath("template\\features") + @"\VelnoVoFarmInstaller\AppResources\VelnoVo", "*.resx");
 
                     foreach (var file in files)
                     {
