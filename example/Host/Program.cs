@@ -1,6 +1,8 @@
 // The example host: does SharePoint's and IIS's part for the People Directory on one machine.
 //   mono PeopleDirectory.Host.exe deploy <farmDir> [--site URL]
 //   mono PeopleDirectory.Host.exe retract <farmDir> [--site URL]
+//   mono PeopleDirectory.Host.exe serve <farmDir> [--port N] [--user LOGIN]
+//   mono PeopleDirectory.Host.exe get <farmDir> <url> [--user LOGIN]
 // Run with MONO_IOMAP=all (the product builds Windows paths).
 namespace PeopleDirectory.Host
 {
@@ -14,17 +16,25 @@ namespace PeopleDirectory.Host
     /// <summary>The host's commands.</summary>
     public static class Program
     {
+        /// <summary>The environment variable naming the login requests run as (the stand-in reads it).</summary>
+        public const string UserVariable = "PEOPLEDIRECTORY_USER";
+
         /// <summary>Runs a command; 0 on success.</summary>
         public static int Main(string[] args)
         {
             if (args.Length < 2)
             {
-                Console.Error.WriteLine("usage: PeopleDirectory.Host.exe deploy|retract <farmDir> [--site URL]");
+                Console.Error.WriteLine("usage: PeopleDirectory.Host.exe deploy|retract|serve|get <farmDir> [--site URL] [--port N] [--user LOGIN] [url]");
                 return 2;
             }
 
             Environment.SetEnvironmentVariable(FarmStore.FarmDirVariable, Path.GetFullPath(args[1]));
             FarmStore.Reload();
+            if (Option(args, "--user") != null)
+            {
+                Environment.SetEnvironmentVariable(UserVariable, Option(args, "--user"));
+            }
+
             try
             {
                 switch (args[0])
@@ -35,6 +45,16 @@ namespace PeopleDirectory.Host
                     case "retract":
                         Retract(Option(args, "--site"));
                         return 0;
+                    case "serve":
+                        Serve(int.Parse(Option(args, "--port") ?? "8080", System.Globalization.CultureInfo.InvariantCulture));
+                        return 0;
+                    case "get":
+                        SiteResponse response = SiteBridge.Start(Path.Combine(FarmStore.FarmDir, "site")).Process("GET", args[2], new string[0], null);
+                        Console.WriteLine(response.Status);
+                        response.Headers.ForEach(h => Console.WriteLine(h.Key + ": " + h.Value));
+                        Console.WriteLine();
+                        Console.WriteLine(response.Text);
+                        return response.Status < 400 ? 0 : 1;
                     default:
                         Console.Error.WriteLine("unknown command " + args[0]);
                         return 2;
@@ -132,6 +152,47 @@ namespace PeopleDirectory.Host
                 {
                     solution.Delete();
                 }
+            }
+        }
+
+        /// <summary>Serves the site on 127.0.0.1 until the process is stopped.</summary>
+        public static void Serve(int port)
+        {
+            SiteBridge bridge = SiteBridge.Start(Path.Combine(FarmStore.FarmDir, "site"));
+            System.Net.HttpListener listener = new System.Net.HttpListener();
+            listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
+            listener.Start();
+            Console.WriteLine("serving " + Path.Combine(FarmStore.FarmDir, "site") + " on http://127.0.0.1:" + port + "/");
+            while (true)
+            {
+                System.Net.HttpListenerContext context = listener.GetContext();
+                try
+                {
+                    byte[] body;
+                    using (MemoryStream buffer = new MemoryStream())
+                    {
+                        context.Request.InputStream.CopyTo(buffer);
+                        body = buffer.ToArray();
+                    }
+
+                    string[] headers = context.Request.Headers.AllKeys.Where(k => !string.Equals(k, "Host", StringComparison.OrdinalIgnoreCase) && !string.Equals(k, "Content-Length", StringComparison.OrdinalIgnoreCase))
+                        .Select(k => k + ": " + context.Request.Headers[k]).ToArray();
+                    SiteResponse response = bridge.Process(context.Request.HttpMethod, context.Request.Url.ToString(), headers, body);
+                    context.Response.StatusCode = response.Status;
+                    foreach (KeyValuePair<string, string> header in response.Headers.Where(h => !string.Equals(h.Key, "Content-Length", StringComparison.OrdinalIgnoreCase)))
+                    {
+                        context.Response.Headers.Add(header.Key, header.Value);
+                    }
+
+                    context.Response.OutputStream.Write(response.Body, 0, response.Body.Length);
+                }
+                catch (Exception ex)
+                {
+                    Console.Error.WriteLine(ex);
+                    context.Response.StatusCode = 500;
+                }
+
+                context.Response.Close();
             }
         }
 

@@ -2,7 +2,7 @@
 // <farmDir> is read from the PEOPLEDIRECTORY_FARM environment variable (the example host sets it).
 //
 // farm.xml:
-// <Farm defaultUser="login">
+// <Farm defaultUser="login">                            (the current login when none is set: see below)
 //   <WebApplication id="guid" name="display name" url="http://localhost/">
 //     <Zone name="Default" path="site" />                 (path relative to farmDir)
 //     <Job type="Namespace.Type, Assembly" name="" title="" time="o" />
@@ -11,11 +11,18 @@
 //       <Web id="guid" url="/" title="">                   (url: server relative)
 //         <Property key="" value="" />
 //         <User id="1" login="" name="" email="" permission="FullControl|Contribute|Read" />
-//         <Group id="" name="" owner=""><Member login="" /></Group>
+//         <Group id="" name="" owner="" permission="FullControl|Contribute|Read"><Member login="" /></Group>
+//              (permission optional; a user has its own level plus its groups'. A web without <User> elements
+//               uses the root web's users and groups. FullControl: all; Contribute: view/add/edit/delete items,
+//               not ManageLists; Read: view items; a login the web does not list: nothing)
 //         <ListTemplate name="" type="10001" featureId="guid" title=""><Field ... /></ListTemplate>
-//         <List id="guid" title="" url="Lists/x" template="100" hidden="false" nextId="1">
-//           <Field name="" displayName="" type="Text" hidden="false" />
-//           <View name="" default="true" />
+//              (SPListTemplate.Name is title, InternalName is name; Lists.Add copies the template's fields)
+//         <List id="guid" title="" description="" url="Lists/x" template="100" featureId="guid" hidden="false" nextId="1">
+//           <Field name="" displayName="" type="Text" hidden="false" canBeDeleted="true" />
+//              (type: Text, Note, Number, Currency, Integer, Counter, Boolean, DateTime, Choice, Lookup, Calculated, ...;
+//               canBeDeleted defaults to false for ID and Title, true otherwise; every list also has the ID counter)
+//           <View name="" default="true" rowLimit="0">   (optional children: <Query><Where/><OrderBy/></Query>
+//           </View>                                        and <ViewFields><FieldRef Name=""/></ViewFields>)
 //           <Item id="1"><Value name="Field">text</Value></Item>
 //         </List>
 //       </Web>
@@ -30,6 +37,15 @@
 //                                                                      multi-valued: values joined by ';')
 //   </UserProfiles>   (read by stubs/SharePoint/Office: search columns are managed names; see SqlStatement.cs)
 // </Farm>
+//
+// The current login (SPWeb.CurrentUser, DoesUserHavePermissions): SPContext.CurrentLogin when the host sets it (per
+// AppDomain), else the PEOPLEDIRECTORY_USER environment variable (seen by the ASP.NET AppDomain too), else
+// <Farm defaultUser>; an empty login is anonymous. Site collections opened inside SPSecurity.RunWithElevatedPrivileges
+// or with the system account's token act as SHAREPOINT\system (every permission).
+// SPContext.Current: the web application whose <Zone path> is the ASP.NET application's folder (else the one whose
+// url matches the request's), its site collection and web by longest URL path prefix.
+// Trace log (SPDiagnosticsServiceBase.WriteTrace): <farmDir>/14/LOGS/<machine>-<yyyyMMdd>.log, one tab-separated line
+// per trace: time, area, category, level, message.
 namespace Microsoft.SharePoint.Administration
 {
     using System;

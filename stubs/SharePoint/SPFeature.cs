@@ -1,6 +1,6 @@
 // Stand-in for SharePoint: features read from the hive's TEMPLATE\FEATURES\*\Feature.xml, activated per site
 // collection (<Feature> elements of the <Site> in farm.xml), with their elements provisioned and receivers called.
-namespace Microsoft.SharePoint
+namespace Microsoft.SharePoint.Administration
 {
     using System;
     using System.Collections.Generic;
@@ -8,7 +8,7 @@ namespace Microsoft.SharePoint
     using System.Linq;
     using System.Reflection;
     using System.Xml.Linq;
-    using Microsoft.SharePoint.Administration;
+    using Microsoft.SharePoint;
     using Microsoft.SharePoint.Utilities;
 
     /// <summary>A feature definition of the hive.</summary>
@@ -41,16 +41,16 @@ namespace Microsoft.SharePoint
             get { return new Guid((string)this.feature.Attribute("Id")); }
         }
 
-        /// <summary>The title.</summary>
+        /// <summary>The feature's name: its folder name.</summary>
         public string DisplayName
         {
-            get { return (string)this.feature.Attribute("Title"); }
+            get { return Path.GetFileName(this.RootDirectory); }
         }
 
         /// <summary>The feature folder name.</summary>
         public string Name
         {
-            get { return Path.GetFileName(this.RootDirectory); }
+            get { return this.DisplayName; }
         }
 
         /// <summary>The feature folder.</summary>
@@ -144,6 +144,18 @@ namespace Microsoft.SharePoint
             }
         }
     }
+}
+
+namespace Microsoft.SharePoint
+{
+    using System;
+    using System.Collections.Generic;
+    using System.IO;
+    using System.Linq;
+    using System.Reflection;
+    using System.Xml.Linq;
+    using Microsoft.SharePoint.Administration;
+    using Microsoft.SharePoint.Utilities;
 
     /// <summary>A feature activated on a site collection.</summary>
     public class SPFeature

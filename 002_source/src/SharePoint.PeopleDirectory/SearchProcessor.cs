@@ -108,7 +108,7 @@ namespace BraleTo.SharePoint.PeopleDirectory
         [SharePointPermission(SecurityAction.LinkDemand, ObjectModel = true)]
         public void Search()
         {
-            if (_searchInfo.DataSourceType == BraleTo.SharePoint.PeopleDirectory.Common.UserDataSource.SharePointUserProfiles)
+            if (_searchInfo.DataSourceType == BraleTo.SharePoint.PeopleDirectory.Common.UserDataSource.UserProfile)
             {
                 SearchUserProfiles();
             }
@@ -249,7 +249,7 @@ namespace BraleTo.SharePoint.PeopleDirectory
         public void Search(TextWriter resultWriter)
         {
             // Access the search data source
-            if (_searchInfo.DataSourceType == BraleTo.SharePoint.PeopleDirectory.Common.UserDataSource.SharePointUserProfiles)
+            if (_searchInfo.DataSourceType == BraleTo.SharePoint.PeopleDirectory.Common.UserDataSource.UserProfile)
             {
                 this.SearchUserProfiles(resultWriter);
             }
@@ -1129,7 +1129,7 @@ namespace BraleTo.SharePoint.PeopleDirectory
         {
             StringBuilder fullQuery = new StringBuilder();
 
-            FieldCollection defaDisplayFideds = (_searchInfo.DataSourceType == BraleTo.SharePoint.PeopleDirectory.Common.UserDataSource.SharePointUserProfiles) ? Constants.DefaultDisplayFields : Constants.DefaultDisplayFieldsListData;
+            FieldCollection defaDisplayFideds = (_searchInfo.DataSourceType == BraleTo.SharePoint.PeopleDirectory.Common.UserDataSource.UserProfile) ? Constants.DefaultDisplayFields : Constants.DefaultDisplayFieldsListData;
 
             if (_searchInfo.SelectFields == null || _searchInfo.SelectFields.Count <= 0)
             {

@@ -8,7 +8,7 @@ namespace Microsoft.SharePoint.Administration
     using System.Xml.Linq;
 
     /// <summary>The local farm.</summary>
-    public class SPFarm
+    public partial class SPFarm
     {
         /// <summary>The farm of this machine.</summary>
         public static SPFarm Local

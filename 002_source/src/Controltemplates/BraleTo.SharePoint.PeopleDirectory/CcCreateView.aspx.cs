@@ -407,7 +407,7 @@ namespace BraleTo.SharePoint.PeopleDirectory
                     chbDefaultView.Visible = !viewItem.IsDefaultView;
                     btnTopDelete.Visible = !viewItem.IsDefaultView;
                     btnBottomDelete.Visible = !viewItem.IsDefaultView;
-                    if (viewItem.ViewType != SearchResultViewType.Undefined)
+                    if (viewItem.ViewType != SearchResultViewType.None)
                     {
                         rBListViewType.SelectedValue = viewItem.ViewType.ToString();
                     }
@@ -1167,7 +1167,7 @@ namespace BraleTo.SharePoint.PeopleDirectory
         {
             if (rbDataSource.SelectedIndex == 1 && String.IsNullOrEmpty(txtUserInfoListUrl.Text))
             {
-                string checkComponentMessage = (string)HttpContext.GetGlobalResourceObject("VelnoVoResources", "CreateViewPage_UserInfoListUrlEmpty");
+                string checkComponentMessage = (string)HttpContext.GetGlobalResourceObject("VelnoVo", "CreateViewPage_UserInfoListUrlEmpty");
                 Page.ClientScript.RegisterStartupScript(GetType(), "CheckForUserInfoListUrlEmpty", "<script language=javascript>alert('" + checkComponentMessage + "');</script>");
                 return false;
             }
@@ -1274,7 +1274,7 @@ namespace BraleTo.SharePoint.PeopleDirectory
 
         private void GetViewType(SearchView ViewItem)
         {
-            if (ViewItem.ViewType != SearchResultViewType.Undefined)
+            if (ViewItem.ViewType != SearchResultViewType.None)
             {
                 rBListViewType.SelectedValue = ViewItem.ViewType.ToString();
             }

@@ -269,7 +269,7 @@ namespace BraleTo.SharePoint.PeopleDirectory.Data
             listItemElements.Add(Constants.ListColumnNameShowOnlinePresence, true.ToString());
             listItemElements.Add(Constants.ListColumnNameShowMySiteImage, true.ToString());
             listItemElements.Add(Constants.ListColumnNameImageDimension, Constants.DefaultImageWidth.ToString(CultureInfo.InvariantCulture));
-            listItemElements.Add(Constants.ListColumnNameViewType, ((int)UserViewType.PersonDetails).ToString(CultureInfo.InvariantCulture));
+            listItemElements.Add(Constants.ListColumnNameViewType, ((int)SearchResultViewType.CardView).ToString(CultureInfo.InvariantCulture));
 
             string filterFields = Constants.PropertyNameFirstName + ";" +
                 Constants.PropertyNameLastName;
@@ -288,7 +288,7 @@ namespace BraleTo.SharePoint.PeopleDirectory.Data
             listItemElements.Add(Constants.ListColumnNameSortField, Constants.PropertyNamePreferredName);
             listItemElements.Add(Constants.ListColumnNameSortOrder, ((int)SortOrder.Ascending).ToString(CultureInfo.InvariantCulture));
             listItemElements.Add(Constants.ListColumnNamePageSize, Constants.DefaultPageSize.ToString(CultureInfo.InvariantCulture));
-            listItemElements.Add(Constants.ListColumnNameFilterType, ((int)FilterType.FilterByAnyRule).ToString(CultureInfo.InvariantCulture));
+            listItemElements.Add(Constants.ListColumnNameFilterType, ((int)SearchFilterType.FreeText).ToString(CultureInfo.InvariantCulture));
             listItemElements.Add(Constants.ListColumnNameShowMySiteLink, "true");
             AddListItem(listItemElements);
         }

@@ -192,8 +192,9 @@ namespace BraleTo.SharePoint.PeopleDirectory
         /// <param name="matchName">string to be matched</param>
         /// <param name="resultValue">out result value</param>
         /// <returns>dataTable containing search results</returns>
-        internal static DataTable GetMatchingPeople(string matchName, ref string resultValue)
+        internal static DataTable GetMatchingPeople(string matchName, out string resultValue)
         {
+            resultValue = string.Empty;
             DataTable filteredTable = new DataTable();
             SearchProcessor proc = new SearchProcessor();
             DataTable pickerPeople = proc.SearchPickerPeople(matchName);

@@ -137,7 +137,7 @@ namespace BraleTo.SharePoint.PeopleDirectory.WebParts
 
                 filters = _searchView.FilterFields;
 
-                if (_searchView.DataSource == SearchDataSource.SPSearch)
+                if (_searchView.DataSource == UserDataSource.UserProfile)
                     dtManagedPeople = SearchProcessor.GetManagePeople();
                 else
                     dtManagedPeople = SearchProcessor.GetManagePeopleSPList();
@@ -286,7 +286,7 @@ namespace BraleTo.SharePoint.PeopleDirectory.WebParts
 
                             DataTable table;
 
-                            if (_searchView.DataSource == SearchDataSource.SPSearch)
+                            if (_searchView.DataSource == UserDataSource.UserProfile)
                                 table = SearchFilters.GetFilter(filters[i].Name, dtManagedPeople);
                             else
                                 table = SearchFilters.GetFilterFromList(filters[i].DisplayName, dtManagedPeople, _searchView.UserInfoListUrl);
@@ -446,8 +446,8 @@ namespace BraleTo.SharePoint.PeopleDirectory.WebParts
 
                 if (parsedFilterValuePairs != null && parsedFilterValuePairs.Count > 0)
                 {
-                    string firstNameFilter = _searchView.DataSource == SearchDataSource.SPSearch ? Constants.PropertyNameFirstName : Constants.PropertyNameFirstNameListData;
-                    string lastNameFilter = _searchView.DataSource == SearchDataSource.SPSearch ? Constants.PropertyNameLastName : Constants.PropertyNameLastNameListData;
+                    string firstNameFilter = _searchView.DataSource == UserDataSource.UserProfile ? Constants.PropertyNameFirstName : Constants.PropertyNameFirstNameListData;
+                    string lastNameFilter = _searchView.DataSource == UserDataSource.UserProfile ? Constants.PropertyNameLastName : Constants.PropertyNameLastNameListData;
 
                     if (parsedFilterValuePairs.ContainsKey(firstNameFilter))
                         _txtFirstName.Text = parsedFilterValuePairs[firstNameFilter].TrimEnd(Constants.WildCardFreeText.ToCharArray());

@@ -19,6 +19,7 @@ namespace BraleTo.SharePoint.PeopleDirectory.Data
     using Microsoft.SharePoint;
     using Microsoft.SharePoint.Administration;
     using Microsoft.SharePoint.WebControls;
+    using PropertyCollection = Microsoft.Office.Server.UserProfiles.PropertyCollection;
 
     #endregion
 

@@ -294,7 +294,7 @@ namespace BraleTo.SharePoint.PeopleDirectory.WebParts
                                 this._currentPageNo = this._searchInfo.StartRecord / this._searchInfo.PageSize + 1;
                                 this._totalPages = (int)Math.Ceiling((double)this._receiver.TotalRecordCount / (double)this._searchInfo.PageSize);
 
-                                if (this._currentView.DataSource == Common.UserDataSource.UserProfiles)
+                                if (this._currentView.DataSource == Common.UserDataSource.UserProfile)
                                 {
                                     this._hlPrev = new HyperLink();
                                     this._hlPrev.Visible = (this._currentPageNo > 1 ? true : false);
@@ -487,7 +487,7 @@ namespace BraleTo.SharePoint.PeopleDirectory.WebParts
                                 {
                                     templateFieldColumnTemplate.ItemTemplate = new CustomGridViewTemplate(Common.Constants.PropertyDisplayNamePreferredName, "OPandNameWithOutLink");
                                 }
-                                templateFieldColumnTemplate.HeaderText = (this._searchInfo.DataSourceType == Common.UserDataSource.UserProfiles ? Common.Constants.PropertyDisplayNamePreferredName : Common.Constants.PropertyDisplayNamePreferredNameInList);
+                                templateFieldColumnTemplate.HeaderText = (this._searchInfo.DataSourceType == Common.UserDataSource.UserProfile ? Common.Constants.PropertyDisplayNamePreferredName : Common.Constants.PropertyDisplayNamePreferredNameInList);
                                 templateFieldColumnTemplate.SortExpression = Common.Constants.PropertyNamePreferredName;
                                 templateFieldColumnTemplate.HeaderStyle.HorizontalAlign = HorizontalAlign.Left;
                                 this._searchResultsList.Columns.Add(templateFieldColumnTemplate);
@@ -877,8 +877,8 @@ namespace BraleTo.SharePoint.PeopleDirectory.WebParts
                     }
                     if (this._currentView.ShowMySiteLink && e.Row.FindControl("hypMySiteLink") != null)
                     {
-                        string urlPropertyName = (this._currentView.DataSource == Common.UserDataSource.UserProfiles ? Common.Constants.PropertyNameUrl : Common.Constants.PropertyNameUrlListData);
-                        string preferedNamePropertyName = (this._currentView.DataSource == Common.UserDataSource.UserProfiles ? Common.Constants.PropertyNamePreferredName : Common.Constants.PropertyNamePreferredNameListData);
+                        string urlPropertyName = (this._currentView.DataSource == Common.UserDataSource.UserProfile ? Common.Constants.PropertyNameUrl : Common.Constants.PropertyNameUrlListData);
+                        string preferedNamePropertyName = (this._currentView.DataSource == Common.UserDataSource.UserProfile ? Common.Constants.PropertyNamePreferredName : Common.Constants.PropertyNamePreferredNameListData);
 
                         HyperLink hyperlink = (HyperLink)e.Row.FindControl("hypMySiteLink");
                         if (hyperlink != null)

@@ -3,7 +3,6 @@ using System.Xml.XPath;
 using System.Web.UI;
 using System.Security.Permissions;
 using Microsoft.SharePoint;
-using BraleTo.SharePoint.PeopleDirectory.Configuration;
 using BraleTo.SharePoint.Diagnostics;
 using Microsoft.SharePoint.Administration;
 using BraleTo.SharePoint.PeopleDirectory.Common;
