@@ -14,6 +14,11 @@ namespace PeopleDirectory.Tests
     /// <summary>A freshly deployed farm; the farm folder is the process's current farm.</summary>
     internal static class Farm
     {
+        private static SiteAgent agent;
+        private static string agentFarm;
+        private static PeopleDirectory.Host.SiteBridge bridge;
+        private static string bridgeFarm;
+
         internal static readonly Guid SiteFeature = new Guid("fcb26aae-5ae7-49f5-91cb-105755e10076");
         internal static readonly Guid[] ListFeatures =
         {
@@ -28,6 +33,39 @@ namespace PeopleDirectory.Tests
             FarmStore.Reload();
             PeopleDirectory.Host.Program.Deploy(null);
             return dir;
+        }
+
+        /// <summary>
+        /// Runs code in the deployed site's application (where the product's resources resolve) for a request of
+        /// this URL as this login; returns what the code returns, or "threw Type: message". The farm is read anew after.
+        /// </summary>
+        internal static string Run(string url, string login, Func<string> code)
+        {
+            if (agent == null || agentFarm != FarmStore.FarmDir)
+            {
+                agent = SiteAgent.Start();
+                agentFarm = FarmStore.FarmDir;
+            }
+
+            string result = agent.Run(url, login, code);
+            FarmStore.Reload();
+            return result;
+        }
+
+        /// <summary>Sends a request to the deployed site through the example host, as this login; the farm is read anew after.</summary>
+        internal static PeopleDirectory.Host.SiteResponse Request(string method, string url, string login, string form = null, params string[] headers)
+        {
+            if (bridge == null || bridgeFarm != FarmStore.FarmDir)
+            {
+                bridge = PeopleDirectory.Host.SiteBridge.Start(Path.Combine(FarmStore.FarmDir, "site"));
+                bridgeFarm = FarmStore.FarmDir;
+            }
+
+            Environment.SetEnvironmentVariable(SPContext.UserVariable, login);
+            byte[] body = form == null ? null : System.Text.Encoding.UTF8.GetBytes(form);
+            PeopleDirectory.Host.SiteResponse response = bridge.Process(method, url, form == null ? headers : headers.Concat(new[] { "Content-Type: application/x-www-form-urlencoded" }).ToArray(), body);
+            FarmStore.Reload();
+            return response;
         }
 
         /// <summary>The farm file as saved.</summary>
@@ -46,6 +84,55 @@ namespace PeopleDirectory.Tests
         internal static string[] Gallery(SPSite site)
         {
             return site.GetCatalog(SPListTemplateType.WebPartCatalog).Items.Select(i => i.Name).OrderBy(n => n).ToArray();
+        }
+    }
+}
+
+namespace PeopleDirectory.Tests
+{
+    using System;
+    using System.IO;
+    using System.Web;
+    using System.Web.Hosting;
+    using Microsoft.SharePoint.Administration;
+
+    /// <summary>
+    /// Runs test code inside the deployed site's ASP.NET application (where the product's global resources
+    /// resolve), in the HttpContext of a request for a URL, as a given login.
+    /// </summary>
+    public class SiteAgent : MarshalByRefObject
+    {
+        /// <summary>Starts the site of the current farm (deployed with this test assembly in its bin).</summary>
+        internal static SiteAgent Start()
+        {
+            return (SiteAgent)ApplicationHost.CreateApplicationHost(typeof(SiteAgent), "/", Path.Combine(FarmStore.FarmDir, "site"));
+        }
+
+        /// <summary>Lives as long as the test run.</summary>
+        public override object InitializeLifetimeService()
+        {
+            return null;
+        }
+
+        /// <summary>Runs the code for a request of this URL; returns what it returns, or the message of what it throws.</summary>
+        public string Run(string url, string login, Func<string> code)
+        {
+            Uri uri = new Uri(url);
+            Microsoft.SharePoint.SPContext.CurrentLogin = login;
+            FarmStore.Reload();
+            HttpContext.Current = new HttpContext(new HttpRequest(string.Empty, url, uri.Query.TrimStart('?')), new HttpResponse(TextWriter.Null));
+            try
+            {
+                return code();
+            }
+            catch (Exception ex)
+            {
+                return "threw " + ex.GetType().Name + ": " + ex.Message;
+            }
+            finally
+            {
+                HttpContext.Current = null;
+            }
         }
     }
 }

@@ -16,9 +16,6 @@ namespace PeopleDirectory.Host
     /// <summary>The host's commands.</summary>
     public static class Program
     {
-        /// <summary>The environment variable naming the login requests run as (the stand-in reads it).</summary>
-        public const string UserVariable = "PEOPLEDIRECTORY_USER";
-
         /// <summary>Runs a command; 0 on success.</summary>
         public static int Main(string[] args)
         {
@@ -32,7 +29,7 @@ namespace PeopleDirectory.Host
             FarmStore.Reload();
             if (Option(args, "--user") != null)
             {
-                Environment.SetEnvironmentVariable(UserVariable, Option(args, "--user"));
+                Environment.SetEnvironmentVariable(SPContext.UserVariable, Option(args, "--user"));
             }
 
             try

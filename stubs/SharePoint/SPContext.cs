@@ -59,7 +59,7 @@ namespace Microsoft.SharePoint
         }
 
         /// <summary>
-        /// The context of a request, kept for the request: its site collection (see FindSite), and that site
+        /// The context of a request, kept for the request: its site collection (as new SPSite(url) finds it), and that site
         /// collection's web with the longest server-relative URL the path starts with (the root web when none); the
         /// part of the path from a segment starting with '_' (_layouts, _vti_bin, _catalogs) belongs to the web before it.
         /// </summary>
@@ -70,40 +70,11 @@ namespace Microsoft.SharePoint
             {
                 Uri url = context.Request.Url;
                 string path = Uri.UnescapeDataString(url.AbsolutePath);
-                current = new SPContext(FindWeb(FindSite(url, path).AsCurrentUser(), path));
+                current = new SPContext(FindWeb(new SPSite(url.AbsoluteUri).AsCurrentUser(), path));
                 context.Items[ItemKey] = current;
             }
 
             return current;
-        }
-
-        /// <summary>
-        /// The site collection of a request: when the ASP.NET application runs over a web application's zone folder
-        /// (as IIS binds a web application's site), its site collection with the longest URL path the request path
-        /// starts with; otherwise the site collection whose URL is the longest prefix of the request URL.
-        /// </summary>
-        private static SPSite FindSite(Uri url, string path)
-        {
-            string appPath = HttpRuntime.AppDomainAppPath;
-            if (!string.IsNullOrEmpty(appPath))
-            {
-                string folder = Path.GetFullPath(appPath).TrimEnd(Path.DirectorySeparatorChar);
-                SPWebApplication application = SPFarm.Local.WebApplications.FirstOrDefault(
-                    a => a.IisSettings.Values.Any(z => string.Equals(z.Path.FullName.TrimEnd(Path.DirectorySeparatorChar), folder, StringComparison.Ordinal)));
-                if (application != null)
-                {
-                    SPSite site = application.Sites
-                        .Where(s => IsUnder(path, new Uri(s.Url + "/").AbsolutePath))
-                        .OrderByDescending(s => new Uri(s.Url + "/").AbsolutePath.Length)
-                        .FirstOrDefault();
-                    if (site != null)
-                    {
-                        return site;
-                    }
-                }
-            }
-
-            return new SPSite(url.AbsoluteUri);
         }
 
         private static bool IsUnder(string path, string prefix)
