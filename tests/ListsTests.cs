@@ -77,6 +77,8 @@ namespace PeopleDirectory.Tests
         public void EnsuringTheListsCreatesThemWithTheirDefaultsOnlyForUsersAllowedTo()
         {
             Farm.Deploy();
+            FarmStore.Root.Descendants("List").Single(l => (string)l.Attribute("title") == Constants.ManagePeopleListName).Remove();
+            FarmStore.Save();
             string refused = "threw SPException: Current user does not have required permissions to create list. Please contact administrator.";
             Assert.Equal(refused, Farm.Run(Page, Reader, () => { SearchView.EnsureList(); return "ok"; }));
             Assert.Equal(refused, Farm.Run(Page, Editor, () => { FieldCollection.EnsureList(); return "ok"; }));

@@ -180,7 +180,8 @@ namespace Microsoft.SharePoint.WebControls
             bool allResolved = true;
             foreach (PickerEntity entity in this.entities)
             {
-                PickerEntity result = entity.IsResolved ? entity : this.Check(entity);
+                // an unresolved entity is checked anew from its key (its earlier matches are not kept)
+                PickerEntity result = entity.IsResolved ? entity : this.Check(new PickerEntity { Key = entity.Key, DisplayText = entity.Key });
                 allResolved &= result.IsResolved;
                 checkedEntities.Add(result);
             }
