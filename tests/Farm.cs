@@ -15,9 +15,6 @@ namespace PeopleDirectory.Tests
     internal static class Farm
     {
         private static SiteAgent agent;
-        private static string agentFarm;
-        private static PeopleDirectory.Host.SiteBridge bridge;
-        private static string bridgeFarm;
 
         internal static readonly Guid SiteFeature = new Guid("fcb26aae-5ae7-49f5-91cb-105755e10076");
         internal static readonly Guid[] ListFeatures =
@@ -41,13 +38,7 @@ namespace PeopleDirectory.Tests
         /// </summary>
         internal static string Run(string url, string login, Func<string> code)
         {
-            if (agent == null || agentFarm != FarmStore.FarmDir)
-            {
-                agent = SiteAgent.Start();
-                agentFarm = FarmStore.FarmDir;
-            }
-
-            string result = agent.Run(url, login, code);
+            string result = Agent().Run(url, login, code);
             FarmStore.Reload();
             return result;
         }
@@ -55,17 +46,21 @@ namespace PeopleDirectory.Tests
         /// <summary>Sends a request to the deployed site through the example host, as this login; the farm is read anew after.</summary>
         internal static PeopleDirectory.Host.SiteResponse Request(string method, string url, string login, string form = null, params string[] headers)
         {
-            if (bridge == null || bridgeFarm != FarmStore.FarmDir)
-            {
-                bridge = PeopleDirectory.Host.SiteBridge.Start(Path.Combine(FarmStore.FarmDir, "site"));
-                bridgeFarm = FarmStore.FarmDir;
-            }
-
             Environment.SetEnvironmentVariable(SPContext.UserVariable, login);
             byte[] body = form == null ? null : System.Text.Encoding.UTF8.GetBytes(form);
-            PeopleDirectory.Host.SiteResponse response = bridge.Process(method, url, form == null ? headers : headers.Concat(new[] { "Content-Type: application/x-www-form-urlencoded" }).ToArray(), body);
+            PeopleDirectory.Host.SiteResponse response = Agent().Request(method, url, form == null ? headers : headers.Concat(new[] { "Content-Type: application/x-www-form-urlencoded" }).ToArray(), body);
             FarmStore.Reload();
             return response;
+        }
+
+        /// <summary>
+        /// The site application, started on first use over the current farm's site folder and kept for the run: every
+        /// deployed site folder is the same, and each request reads the current farm (Mono crashes now and then when
+        /// ASP.NET application domains come and go).
+        /// </summary>
+        private static SiteAgent Agent()
+        {
+            return agent ?? (agent = SiteAgent.Start());
         }
 
         /// <summary>The farm file as saved.</summary>
@@ -114,6 +109,12 @@ namespace PeopleDirectory.Tests
             return null;
         }
 
+        /// <summary>Sends a request to the site, as the example host does.</summary>
+        public PeopleDirectory.Host.SiteResponse Request(string method, string url, string[] headers, byte[] body)
+        {
+            return new PeopleDirectory.Host.SiteBridge().Process(method, url, headers, body);
+        }
+
         /// <summary>Runs the code for a request of this URL; returns what it returns, or the message of what it throws.</summary>
         public string Run(string url, string login, Func<string> code)
         {
@@ -132,6 +133,7 @@ namespace PeopleDirectory.Tests
             finally
             {
                 HttpContext.Current = null;
+                Microsoft.SharePoint.SPContext.CurrentLogin = null;
             }
         }
     }

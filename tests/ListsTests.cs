@@ -77,7 +77,8 @@ namespace PeopleDirectory.Tests
         public void EnsuringTheListsCreatesThemWithTheirDefaultsOnlyForUsersAllowedTo()
         {
             Farm.Deploy();
-            FarmStore.Root.Descendants("List").Single(l => (string)l.Attribute("title") == Constants.ManagePeopleListName).Remove();
+            // The example farm comes with the two lists the licensed web parts would have made; start without them.
+            FarmStore.Root.Descendants("List").Where(l => (string)l.Attribute("title") == Constants.ManagePeopleListName || (string)l.Attribute("title") == Constants.UserInfoListName).Remove();
             FarmStore.Save();
             string refused = "threw SPException: Current user does not have required permissions to create list. Please contact administrator.";
             Assert.Equal(refused, Farm.Run(Page, Reader, () => { SearchView.EnsureList(); return "ok"; }));

@@ -72,9 +72,10 @@ namespace Microsoft.SharePoint
             }
         }
 
-        /// <summary>Stores the item (a new item gets the next id).</summary>
+        /// <summary>Stores the item (a new item gets the next id); refused without the right to add or edit items.</summary>
         public void Update()
         {
+            this.Demand(this.element == null ? SPBasePermissions.AddListItems : SPBasePermissions.EditListItems);
             if (this.element == null)
             {
                 int id = (int?)this.list.Element.Attribute("nextId") ?? (this.list.Element.Elements("Item").Select(i => (int)i.Attribute("id")).DefaultIfEmpty(0).Max() + 1);
@@ -96,13 +97,23 @@ namespace Microsoft.SharePoint
             FarmStore.Save();
         }
 
-        /// <summary>Deletes the item.</summary>
+        /// <summary>Deletes the item; refused without the right to delete items.</summary>
         public void Delete()
         {
+            this.Demand(SPBasePermissions.DeleteListItems);
             if (this.element != null)
             {
                 this.element.Remove();
                 FarmStore.Save();
+            }
+        }
+
+        /// <summary>Throws access denied when the current user lacks these permissions on the list's web.</summary>
+        private void Demand(SPBasePermissions permissions)
+        {
+            if (!this.list.ParentWeb.DoesUserHavePermissions(permissions))
+            {
+                throw new UnauthorizedAccessException("Access denied.");
             }
         }
 

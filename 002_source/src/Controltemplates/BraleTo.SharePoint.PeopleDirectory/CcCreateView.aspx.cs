@@ -316,7 +316,7 @@ namespace BraleTo.SharePoint.PeopleDirectory
                 List<string> selectedDisplayFields = new List<string>(hdnSelectedColumns.Value.Split(";".ToCharArray()));
                 for (int i = 0; i < selectedDisplayFields.Count; i++)
                 {
-                    selectedDisplayFields[i] = selectedDisplayFields[i].Replace("!@#EscapeQM#@!", ";");
+                    selectedDisplayFields[i] = selectedDisplayFields[i].Replace("!@#EscapeQM#@!", ";").ToLowerInvariant();
                 }
                 int j = 0;
                 listBoxDisplayDestination.Items.Clear();
@@ -324,7 +324,7 @@ namespace BraleTo.SharePoint.PeopleDirectory
                 for (; j < listBoxDisplaySource.Items.Count; j++)
                 {
                     ListItem item = listBoxDisplaySource.Items[j];
-                    if (selectedDisplayFields.Contains(item.Value))
+                    if (selectedDisplayFields.Contains(item.Value.ToLowerInvariant()))
                     {
                         listBoxDisplaySource.Items.Remove(item);
                         listBoxDisplayDestination.Items.Add(item);
@@ -1188,6 +1188,7 @@ namespace BraleTo.SharePoint.PeopleDirectory
 
                     if (intListItemIndex > -1)
                     {
+                        selectedDisplayField = listBoxDisplaySource.Items[intListItemIndex].Value;
                         listBoxDisplaySource.Items.RemoveAt(intListItemIndex);
                     }
 
