@@ -8,18 +8,16 @@ namespace PeopleDirectory.Tests
     using System.Net;
     using System.Text.RegularExpressions;
     using System.Xml.Linq;
-    using BraleTo.SharePoint.PeopleDirectory;
     using BraleTo.SharePoint.PeopleDirectory.Common;
     using Xunit;
 
-    /// <summary>One deployed farm for the create view page tests, with the product's user info list.</summary>
+    /// <summary>One deployed farm for the create view page tests.</summary>
     public class CreateViewPageFarm
     {
-        /// <summary>Deploys the farm and ensures the user info list (before the site is first requested: it reads the farm once).</summary>
+        /// <summary>Deploys the farm.</summary>
         public CreateViewPageFarm()
         {
             this.Dir = Farm.Deploy();
-            Assert.Equal("ok", Farm.Run("http://localhost/_layouts/BraleTo/VelnoVo/Pages/CcCreateView.aspx", @"contoso\administrator", EnsureUserInfoList));
         }
 
         /// <summary>The farm folder.</summary>
@@ -30,12 +28,6 @@ namespace PeopleDirectory.Tests
         {
             Environment.SetEnvironmentVariable(Microsoft.SharePoint.Administration.FarmStore.FarmDirVariable, this.Dir);
             Microsoft.SharePoint.Administration.FarmStore.Reload();
-        }
-
-        private static string EnsureUserInfoList()
-        {
-            UserInfoListManager.EnsureList();
-            return "ok";
         }
     }
 
@@ -57,70 +49,23 @@ namespace PeopleDirectory.Tests
             return Page + "?" + (viewId == null ? string.Empty : "viewid=" + viewId + "&") + "Source=" + WebUtility.UrlEncode(Source);
         }
 
-        /// <summary>The values a browser posts from this form: inputs (checked ones only), selected options (the first of a drop-down when none).</summary>
-        private static List<KeyValuePair<string, string>> Fields(string html)
-        {
-            List<KeyValuePair<string, string>> fields = new List<KeyValuePair<string, string>>();
-            foreach (Match tag in Regex.Matches(html, "<input [^>]*>|<select [^>]*>.*?</select>", RegexOptions.Singleline))
-            {
-                string open = Regex.Match(tag.Value, "^<[^>]*>").Value;
-                string name = WebUtility.HtmlDecode(Regex.Match(open, " name=\"([^\"]*)\"").Groups[1].Value);
-                string type = Regex.Match(open, " type=\"([^\"]*)\"").Groups[1].Value;
-                if (name.Length == 0 || open.Contains("disabled=") || type == "submit" || type == "image" || ((type == "checkbox" || type == "radio") && !open.Contains("checked=")))
-                {
-                    continue;
-                }
-
-                if (open.StartsWith("<select", StringComparison.Ordinal))
-                {
-                    MatchCollection options = Regex.Matches(tag.Value, "<option ([^>]*)>");
-                    List<Match> chosen = options.Cast<Match>().Where(o => o.Value.Contains("selected=")).ToList();
-                    if (chosen.Count == 0 && !open.Contains("multiple=") && options.Count > 0)
-                    {
-                        chosen.Add(options[0]);
-                    }
-
-                    fields.AddRange(chosen.Select(o => new KeyValuePair<string, string>(name, WebUtility.HtmlDecode(Regex.Match(o.Value, " value=\"([^\"]*)\"").Groups[1].Value))));
-                }
-                else
-                {
-                    Match value = Regex.Match(open, " value=\"([^\"]*)\"");
-                    fields.Add(new KeyValuePair<string, string>(name, value.Success ? WebUtility.HtmlDecode(value.Groups[1].Value) : (type == "checkbox" || type == "radio" ? "on" : string.Empty)));
-                }
-            }
-
-            return fields;
-        }
-
         /// <summary>Posts the form of this page back, with fields of the page's main content changed (null: left out) and this button (or __EVENTTARGET) raising the postback.</summary>
         private static PeopleDirectory.Host.SiteResponse PostBack(string url, string login, string html, string button, params string[] changes)
         {
-            List<KeyValuePair<string, string>> fields = Fields(html);
+            List<string> fields = new List<string>();
             for (int i = 0; i < changes.Length; i += 2)
             {
-                string name = changes[i].StartsWith("__", StringComparison.Ordinal) ? changes[i] : Main + changes[i];
-                fields.RemoveAll(f => f.Key == name);
-                if (changes[i + 1] != null)
-                {
-                    fields.Add(new KeyValuePair<string, string>(name, changes[i + 1]));
-                }
+                fields.Add(changes[i].StartsWith("__", StringComparison.Ordinal) ? changes[i] : Main + changes[i]);
+                fields.Add(changes[i + 1]);
             }
 
             if (button != null)
             {
-                fields.Add(new KeyValuePair<string, string>(Main + button, "x"));
+                fields.Add(Main + button);
+                fields.Add("x");
             }
 
-            string form = string.Join("&", fields.Select(f => WebUtility.UrlEncode(f.Key) + "=" + WebUtility.UrlEncode(f.Value)));
-            return Farm.Request("POST", url, login, form);
-        }
-
-        /// <summary>The page as a login sees it.</summary>
-        private static string Get(string url, string login)
-        {
-            PeopleDirectory.Host.SiteResponse response = Farm.Request("GET", url, login);
-            Assert.Equal(200, response.Status);
-            return response.Text;
+            return Farm.PostBack(url, login, html, fields.ToArray());
         }
 
         /// <summary>The (value, text) of the options of a list box or drop-down of the page.</summary>
@@ -155,7 +100,7 @@ namespace PeopleDirectory.Tests
         /// <summary>Creates a view through the page as the administrator; returns its id.</summary>
         private static string Create(string name, params string[] changes)
         {
-            PeopleDirectory.Host.SiteResponse response = PostBack(Url(), Administrator, Get(Url(), Administrator), "btnTopSubmit", new[] { "txtViewName", name }.Concat(changes).ToArray());
+            PeopleDirectory.Host.SiteResponse response = PostBack(Url(), Administrator, Farm.Get(Url(), Administrator), "btnTopSubmit", new[] { "txtViewName", name }.Concat(changes).ToArray());
             Assert.Equal(302, response.Status);
             return IdOf(name);
         }
@@ -163,7 +108,7 @@ namespace PeopleDirectory.Tests
         [Fact]
         public void CreatingAViewSavesEveryChoiceAndReturnsToTheSourceWithItsId()
         {
-            string html = Get(Url(), Administrator);
+            string html = Farm.Get(Url(), Administrator);
             Assert.Equal(new[] { "preferredname=Name*" }, Options(html, "listBoxDisplayDestination"));
             Assert.Equal(new[] { "FirstName=First Name*", "LastName=Last Name*" }, Options(html, "listBoxFilterDestination"));
 
@@ -195,7 +140,7 @@ namespace PeopleDirectory.Tests
         public void ADuplicateNameOrAnImageWidthOutside40To100IsShownAndNothingIsSaved()
         {
             Create("Taken");
-            string html = Get(Url(), Administrator);
+            string html = Farm.Get(Url(), Administrator);
             int before = Views().Count;
 
             string duplicate = PostBack(Url(), Administrator, html, "btnTopSubmit", "txtViewName", "TAKEN").Text;
@@ -217,7 +162,7 @@ namespace PeopleDirectory.Tests
         {
             string id = Create("To modify", "hdnSelectedColumns", "preferredname;department", "hdnSelectedFilters", "FirstName;LastName;Office", "hdnSortField", "preferredname", "rbSortOrder", "2", "rBListViewType", "ListView");
 
-            string html = Get(Url(id), Administrator);
+            string html = Farm.Get(Url(id), Administrator);
             Assert.Contains("value=\"To modify\"", html);
             Assert.Equal(new[] { "preferredname=name*", "department=department" }, Options(html, "listBoxDisplayDestination").Select(o => o.ToLowerInvariant()));
             Assert.Equal(new[] { "firstname=first name*", "lastname=last name*", "office=office" }, Options(html, "listBoxFilterDestination").Select(o => o.ToLowerInvariant()));
@@ -239,7 +184,7 @@ namespace PeopleDirectory.Tests
 
             // The deployed view, whose stored names differ in case from the page's, keeps its sort and columns too.
             string deployed = IdOf("Default View");
-            Assert.Equal(302, PostBack(Url(deployed), Administrator, Get(Url(deployed), Administrator), "btnTopSubmit", "txtbxPageSize", "12").Status);
+            Assert.Equal(302, PostBack(Url(deployed), Administrator, Farm.Get(Url(deployed), Administrator), "btnTopSubmit", "txtbxPageSize", "12").Status);
             view = Views()["Default View"];
             Assert.Equal("12", view[Constants.ListColumnNamePageSize]);
             Assert.Equal("preferredname", view[Constants.ListColumnNameSortField].ToLowerInvariant());
@@ -252,8 +197,8 @@ namespace PeopleDirectory.Tests
             string id = Create("To delete");
             string defaultId = IdOf(Views().Single(v => v.Value[Constants.ListColumnNameIsDefaultView] == "True").Key);
 
-            Assert.DoesNotContain("btnTopDelete", Get(Url(defaultId), Administrator));
-            PeopleDirectory.Host.SiteResponse response = PostBack(Url(id), Administrator, Get(Url(id), Administrator), "btnTopDelete");
+            Assert.DoesNotContain("btnTopDelete", Farm.Get(Url(defaultId), Administrator));
+            PeopleDirectory.Host.SiteResponse response = PostBack(Url(id), Administrator, Farm.Get(Url(id), Administrator), "btnTopDelete");
 
             Assert.Equal(302, response.Status);
             Assert.Equal(Source, response.Header("Location"));
@@ -266,8 +211,8 @@ namespace PeopleDirectory.Tests
             string id = Create("To cancel");
             int before = Views().Count;
 
-            PeopleDirectory.Host.SiteResponse created = PostBack(Url(), Administrator, Get(Url(), Administrator), "btnBottomCancel", "txtViewName", "Cancelled");
-            PeopleDirectory.Host.SiteResponse modified = PostBack(Url(id), Administrator, Get(Url(id), Administrator), "btnTopCancel", "txtbxPageSize", "50");
+            PeopleDirectory.Host.SiteResponse created = PostBack(Url(), Administrator, Farm.Get(Url(), Administrator), "btnBottomCancel", "txtViewName", "Cancelled");
+            PeopleDirectory.Host.SiteResponse modified = PostBack(Url(id), Administrator, Farm.Get(Url(id), Administrator), "btnTopCancel", "txtbxPageSize", "50");
 
             Assert.Equal(Source, created.Header("Location"));
             Assert.Equal(Source + "?viewid=" + id, modified.Header("Location"));
@@ -278,7 +223,7 @@ namespace PeopleDirectory.Tests
         [Fact]
         public void SwitchingToASharePointListFillsTheFieldListsFromItsColumns()
         {
-            string html = Get(Url(), Administrator);
+            string html = Farm.Get(Url(), Administrator);
 
             string switched = PostBack(Url(), Administrator, html, null, "rbDataSource", "SharePointList", "__EVENTTARGET", Main + "rbDataSource$1").Text;
             Assert.Contains("value=\"http://localhost/Lists/CCUserInfoList\"", switched);
@@ -303,8 +248,8 @@ namespace PeopleDirectory.Tests
             string id = Create("Read only");
             int before = Views().Count;
 
-            string create = Get(Url(), Reader);
-            string modify = Get(Url(id), Reader);
+            string create = Farm.Get(Url(), Reader);
+            string modify = Farm.Get(Url(id), Reader);
             Assert.DoesNotContain("btnTopSubmit", create);
             Assert.Contains("value=\"Read only\"", modify);
             Assert.DoesNotContain("btnTopSubmit", modify);

@@ -4,8 +4,11 @@
 namespace PeopleDirectory.Tests
 {
     using System;
+    using System.Collections.Generic;
     using System.IO;
     using System.Linq;
+    using System.Net;
+    using System.Text.RegularExpressions;
     using System.Xml.Linq;
     using Microsoft.SharePoint;
     using Microsoft.SharePoint.Administration;
@@ -79,6 +82,83 @@ namespace PeopleDirectory.Tests
         internal static string[] Gallery(SPSite site)
         {
             return site.GetCatalog(SPListTemplateType.WebPartCatalog).Items.Select(i => i.Name).OrderBy(n => n).ToArray();
+        }
+
+        /// <summary>The page as a login sees it (asserting it is served).</summary>
+        internal static string Get(string url, string login)
+        {
+            PeopleDirectory.Host.SiteResponse response = Request("GET", url, login);
+            Assert.Equal(200, response.Status);
+            return response.Text;
+        }
+
+        /// <summary>The values a browser posts from this form: inputs (checked ones only), selected options (the first of a drop-down when none).</summary>
+        internal static List<KeyValuePair<string, string>> Fields(string html)
+        {
+            List<KeyValuePair<string, string>> fields = new List<KeyValuePair<string, string>>();
+            foreach (Match tag in Regex.Matches(html, "<input [^>]*>|<select [^>]*>.*?</select>", RegexOptions.Singleline))
+            {
+                string open = Regex.Match(tag.Value, "^<[^>]*>").Value;
+                string name = WebUtility.HtmlDecode(Regex.Match(open, " name=\"([^\"]*)\"").Groups[1].Value);
+                string type = Regex.Match(open, " type=\"([^\"]*)\"").Groups[1].Value;
+                if (name.Length == 0 || open.Contains("disabled=") || type == "submit" || type == "image" || ((type == "checkbox" || type == "radio") && !open.Contains("checked=")))
+                {
+                    continue;
+                }
+
+                if (open.StartsWith("<select", StringComparison.Ordinal))
+                {
+                    MatchCollection options = Regex.Matches(tag.Value, "<option ([^>]*)>");
+                    List<Match> chosen = options.Cast<Match>().Where(o => o.Value.Contains("selected=")).ToList();
+                    if (chosen.Count == 0 && !open.Contains("multiple=") && options.Count > 0)
+                    {
+                        chosen.Add(options[0]);
+                    }
+
+                    fields.AddRange(chosen.Select(o => new KeyValuePair<string, string>(name, WebUtility.HtmlDecode(Regex.Match(o.Value, " value=\"([^\"]*)\"").Groups[1].Value))));
+                }
+                else
+                {
+                    Match value = Regex.Match(open, " value=\"([^\"]*)\"");
+                    fields.Add(new KeyValuePair<string, string>(name, value.Success ? WebUtility.HtmlDecode(value.Groups[1].Value) : (type == "checkbox" || type == "radio" ? "on" : string.Empty)));
+                }
+            }
+
+            return fields;
+        }
+
+        /// <summary>The name of the form field (input, textarea or button) whose id ends with this.</summary>
+        internal static string Field(string html, string idEnd)
+        {
+            string tag = Regex.Match(html, "<(input|textarea|button)[^>]* id=\"[^\"]*" + Regex.Escape(idEnd) + "\"[^>]*>").Value;
+            Assert.NotEqual(string.Empty, tag);
+            return WebUtility.HtmlDecode(Regex.Match(tag, " name=\"([^\"]*)\"").Groups[1].Value);
+        }
+
+        /// <summary>Posts the form of this page back as a login, with these name/value pairs set (a null value: left out).</summary>
+        internal static PeopleDirectory.Host.SiteResponse PostBack(string url, string login, string html, params string[] changes)
+        {
+            List<KeyValuePair<string, string>> fields = Fields(html);
+            for (int i = 0; i < changes.Length; i += 2)
+            {
+                string name = changes[i];
+                fields.RemoveAll(f => f.Key == name);
+                if (changes[i + 1] != null)
+                {
+                    fields.Add(new KeyValuePair<string, string>(name, changes[i + 1]));
+                }
+            }
+
+            return Request("POST", url, login, string.Join("&", fields.Select(f => WebUtility.UrlEncode(f.Key) + "=" + WebUtility.UrlEncode(f.Value))));
+        }
+
+        /// <summary>The text of the cells of the rows of the page's grid (header row left out), one array per row.</summary>
+        internal static string[][] GridRows(string html)
+        {
+            string grid = Regex.Match(html, "<table class=\"ms-listviewtable\".*?</table>", RegexOptions.Singleline).Value;
+            return Regex.Matches(grid, "<tr[^>]*>(.*?)</tr>", RegexOptions.Singleline).Cast<Match>().Skip(1)
+                .Select(r => Regex.Matches(r.Groups[1].Value, "<td[^>]*>(.*?)</td>", RegexOptions.Singleline).Cast<Match>().Select(c => WebUtility.HtmlDecode(Regex.Replace(c.Groups[1].Value, "<[^>]*>", string.Empty).Trim())).ToArray())
+                .ToArray();
         }
     }
 }

@@ -33,7 +33,6 @@ namespace PeopleDirectory.Tests
         {
             FieldCollection.EnsureList();
             SearchView.EnsureList();
-            PeopleManager.EnsureList();
             return string.Join(",", new[] { "2", "1" }.Select(type => SearchView.CreateView(new Dictionary<string, string>
             {
                 { Constants.ListColumnNameId, string.Empty },
@@ -71,47 +70,18 @@ namespace PeopleDirectory.Tests
                 .Elements("Item").Select(i => i.Elements("Value").Where(v => (string)v.Attribute("name") == "PropertyName").Select(v => v.Value).Single()).ToArray();
         }
 
-        /// <summary>The text of the cells of the rows of the page's grid (header row left out), one array per row.</summary>
-        private static string[][] GridRows(string html)
-        {
-            string grid = Regex.Match(html, "<table class=\"ms-listviewtable\".*?</table>", RegexOptions.Singleline).Value;
-            return Regex.Matches(grid, "<tr[^>]*>(.*?)</tr>", RegexOptions.Singleline).Cast<Match>().Skip(1)
-                .Select(r => Regex.Matches(r.Groups[1].Value, "<td[^>]*>(.*?)</td>", RegexOptions.Singleline).Cast<Match>().Select(c => WebUtility.HtmlDecode(Regex.Replace(c.Groups[1].Value, "<[^>]*>", string.Empty).Trim())).ToArray())
-                .ToArray();
-        }
-
-        /// <summary>The name of the form field whose id ends with this.</summary>
-        private static string Field(string html, string idEnd)
-        {
-            string input = Regex.Match(html, "<input[^>]* id=\"[^\"]*" + idEnd + "\"[^>]*>").Value;
-            return Regex.Match(input, " name=\"([^\"]*)\"").Groups[1].Value;
-        }
-
-        /// <summary>Posts a page back: its hidden fields plus these name/value pairs.</summary>
-        private static SiteResponse PostBack(string url, string login, string html, params string[] fields)
-        {
-            List<string> form = Regex.Matches(html, "<input type=\"hidden\" name=\"([^\"]*)\" id=\"[^\"]*\" value=\"([^\"]*)\"").Cast<Match>()
-                .Select(m => m.Groups[1].Value + "=" + WebUtility.UrlEncode(WebUtility.HtmlDecode(m.Groups[2].Value))).ToList();
-            for (int i = 0; i < fields.Length; i += 2)
-            {
-                form.Add(WebUtility.UrlEncode(fields[i]) + "=" + WebUtility.UrlEncode(fields[i + 1]));
-            }
-
-            return Farm.Request("POST", url, login, string.Join("&", form));
-        }
-
         /// <summary>Posts the manage properties page back with a button and these field values (keyed by the end of their ids).</summary>
         private static SiteResponse ManagePropertiesPost(string url, string login, string button, params string[] fields)
         {
             string html = Farm.Request("GET", url, login).Text;
-            List<string> named = new List<string> { Field(html, button), "x" };
+            List<string> named = new List<string> { Farm.Field(html, button), "x" };
             for (int i = 0; i < fields.Length; i += 2)
             {
-                named.Add(Field(html, fields[i]));
+                named.Add(Farm.Field(html, fields[i]));
                 named.Add(fields[i + 1]);
             }
 
-            return PostBack(url, login, html, named.ToArray());
+            return Farm.PostBack(url, login, html, named.ToArray());
         }
 
         /// <summary>The name of the check box of the grid row of this property.</summary>
@@ -127,7 +97,7 @@ namespace PeopleDirectory.Tests
             string html = Farm.Request("GET", ManageProperties, Admin).Text;
             string[] saved = SavedProperties();
             Assert.NotEmpty(saved);
-            Assert.Equal(saved, GridRows(html).Select(r => r[1]));
+            Assert.Equal(saved, Farm.GridRows(html).Select(r => r[1]));
             Assert.Equal(saved.Length, Regex.Matches(html, "chkColumn\"").Count);
             Assert.Contains("Manage People Properties", html);
         }
@@ -139,7 +109,7 @@ namespace PeopleDirectory.Tests
             SiteResponse added = ManagePropertiesPost(ManageProperties, Admin, "btnAddProperty", "txtPropertyName", " Skills ", "txtDisplayName", "Skills shown", "chkIsMultiValued", "on");
             XElement item = Farm.File().Descendants("Item").Single(i => i.Elements("Value").Any(v => v.Value == "Skills"));
             Assert.Equal(new[] { "Skills", "Skills shown", "True", "True" }, item.Elements("Value").Select(v => v.Value == "1" ? "True" : v.Value).ToArray(), StringComparer.OrdinalIgnoreCase);
-            Assert.Contains(new[] { string.Empty, "Skills", "Skills shown", "True" }, GridRows(added.Text));
+            Assert.Contains(new[] { string.Empty, "Skills", "Skills shown", "True" }, Farm.GridRows(added.Text));
 
             int count = SavedProperties().Length;
             ManagePropertiesPost(ManageProperties, Admin, "btnAddProperty", "txtPropertyName", "  ", "txtDisplayName", "Nothing");
@@ -154,9 +124,9 @@ namespace PeopleDirectory.Tests
             Assert.Contains("Interests", SavedProperties());
 
             string html = Farm.Request("GET", ManageProperties, Admin).Text;
-            SiteResponse removed = PostBack(ManageProperties, Admin, html, Field(html, "btnRemoveTop"), "x", RowCheckBox(html, "Interests"), "on");
+            SiteResponse removed = Farm.PostBack(ManageProperties, Admin, html, Farm.Field(html, "btnRemoveTop"), "x", RowCheckBox(html, "Interests"), "on");
             Assert.DoesNotContain("Interests", SavedProperties());
-            Assert.DoesNotContain(GridRows(removed.Text), r => r[1] == "Interests");
+            Assert.DoesNotContain(Farm.GridRows(removed.Text), r => r[1] == "Interests");
 
             int count = SavedProperties().Length;
             SiteResponse none = ManagePropertiesPost(ManageProperties, Admin, "btnRemoveBottom");
@@ -185,9 +155,9 @@ namespace PeopleDirectory.Tests
             string[] saved = SavedProperties();
 
             string html = Farm.Request("GET", ManageProperties, Reader).Text;
-            Assert.Equal(saved, GridRows(html).Select(r => r[1]));
+            Assert.Equal(saved, Farm.GridRows(html).Select(r => r[1]));
             SiteResponse added = ManagePropertiesPost(ManageProperties, Reader, "btnAddProperty", "txtPropertyName", "Pronunciations");
-            SiteResponse removed = PostBack(ManageProperties, Reader, html, Field(html, "btnRemoveTop"), "x", RowCheckBox(html, "Schools"), "on");
+            SiteResponse removed = Farm.PostBack(ManageProperties, Reader, html, Farm.Field(html, "btnRemoveTop"), "x", RowCheckBox(html, "Schools"), "on");
             Assert.Equal(saved, SavedProperties());
             Assert.All(new[] { added, removed }, r => Assert.Contains("The Query Returned an Error.", r.Text));
         }
@@ -196,7 +166,7 @@ namespace PeopleDirectory.Tests
         public void PrintAllItemsPrintsEveryPersonOfTheListViewFromTheFirst()
         {
             string html = Farm.Request("GET", Print + "?viewid=" + Views.Value[0] + "&start1=3&printoption=1", Admin).Text;
-            Assert.Equal(People(string.Empty), GridRows(html).Select(r => r[0]));
+            Assert.Equal(People(string.Empty), Farm.GridRows(html).Select(r => r[0]));
             Assert.Contains("<a href='mailto:", html);
             Assert.Contains("window.print();", html);
         }
@@ -207,8 +177,8 @@ namespace PeopleDirectory.Tests
             string search = Print + "?viewid=" + Views.Value[0] + "&k=" + WebUtility.UrlEncode("Department:Sales") + "&start1=3";
             string[] sales = People("Sales");
             Assert.True(sales.Length > 3);
-            Assert.Equal(sales, GridRows(Farm.Request("GET", search + "&printoption=2", Admin).Text).Select(r => r[0]));
-            Assert.Equal(sales.Skip(2).Take(2), GridRows(Farm.Request("GET", search + "&printoption=3", Admin).Text).Select(r => r[0]));
+            Assert.Equal(sales, Farm.GridRows(Farm.Request("GET", search + "&printoption=2", Admin).Text).Select(r => r[0]));
+            Assert.Equal(sales.Skip(2).Take(2), Farm.GridRows(Farm.Request("GET", search + "&printoption=3", Admin).Text).Select(r => r[0]));
         }
 
         [Fact]

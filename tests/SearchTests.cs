@@ -32,8 +32,6 @@ namespace PeopleDirectory.Tests
             SearchView.CheckFeatureActivation();
             FieldCollection.EnsureList();
             SearchView.EnsureList();
-            PeopleManager.EnsureList();
-            UserInfoListManager.EnsureList();
             int profiles = SearchView.CreateView(View("Profiles", UserDataSource.UserProfile, string.Empty));
             int people = SearchView.CreateView(View("People", UserDataSource.SharePointList, PeopleList));
             PeopleManager.AddListItems(new List<string> { "contoso\\ethan.ellis" }, 0);
