@@ -4,7 +4,7 @@ namespace Microsoft.SharePoint.WebControls
     using System;
     using System.Collections;
     using System.Collections.Specialized;
-    using System.Text;
+    using System.Linq;
     using System.Web;
     using System.Web.UI;
     using System.Web.UI.WebControls;
@@ -55,21 +55,7 @@ namespace Microsoft.SharePoint.WebControls
         /// <summary>The keys of the resolved entities joined with ','; set: the entities named (split on ',' or ';'), each checked.</summary>
         public string CommaSeparatedAccounts
         {
-            get
-            {
-                StringBuilder keys = new StringBuilder();
-                foreach (PickerEntity entity in this.ResolvedEntities)
-                {
-                    if (keys.Length > 0)
-                    {
-                        keys.Append(',');
-                    }
-
-                    keys.Append(entity.Key);
-                }
-
-                return keys.ToString();
-            }
+            get { return string.Join(",", this.ResolvedEntities.Cast<PickerEntity>().Select(e => e.Key)); }
 
             set
             {
@@ -125,21 +111,7 @@ namespace Microsoft.SharePoint.WebControls
         /// <summary>The text of the text area: the keys of the entities joined with "; ".</summary>
         public string Text
         {
-            get
-            {
-                StringBuilder text = new StringBuilder();
-                foreach (PickerEntity entity in this.entities)
-                {
-                    if (text.Length > 0)
-                    {
-                        text.Append("; ");
-                    }
-
-                    text.Append(entity.Key);
-                }
-
-                return text.ToString();
-            }
+            get { return string.Join("; ", this.entities.Cast<PickerEntity>().Select(e => e.Key)); }
         }
 
         /// <summary>Checks one entity; the default returns it as given. The product's editor resolves it against its people.</summary>
