@@ -3,7 +3,6 @@
 namespace Microsoft.SharePoint
 {
     using System;
-    using System.IO;
     using System.Linq;
     using System.Web;
     using System.Xml.Linq;
