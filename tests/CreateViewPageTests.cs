@@ -164,6 +164,7 @@ namespace PeopleDirectory.Tests
 
             string html = Farm.Get(Url(id), Administrator);
             Assert.Contains("value=\"To modify\"", html);
+            Assert.NotNull(Message(Farm.Get(Url("999"), Administrator)));
             Assert.Equal(new[] { "preferredname=name*", "department=department" }, Options(html, "listBoxDisplayDestination").Select(o => o.ToLowerInvariant()));
             Assert.Equal(new[] { "firstname=first name*", "lastname=last name*", "office=office" }, Options(html, "listBoxFilterDestination").Select(o => o.ToLowerInvariant()));
             Assert.Contains("selected=\"selected\" value=\"preferredname\"", Regex.Match(html, "<select [^>]*sortDropDownList.*?</select>", RegexOptions.Singleline).Value.ToLowerInvariant());

@@ -218,11 +218,15 @@ namespace PeopleDirectory.Tests
                 PeopleManager.AddListItems(new List<string> { @"contoso\editor" }, (int)UserDataSource.UserProfile);
                 PeopleManager.AddListItems(new List<string> { "jane.doe" }, (int)UserDataSource.SharePointList);
                 string before = string.Join(";", PeopleManager.GetHiddenPeople(UserDataSource.UserProfile)) + "|" + string.Join(";", PeopleManager.GetHiddenPeople(UserDataSource.SharePointList));
+
+                // names of one data source: the Or of the names inside the And with the data source
+                SPQuery query = new SPQuery { Query = Utilities.GetQueryWithAndOrConditions(new List<string> { @"contoso\editor", "jane.doe" }, "0", Constants.ManagePeopleAccountColName, "DataSource") };
+                before += "|" + string.Join(";", SPContext.Current.Web.Lists[Constants.ManagePeopleListName].GetItems(query).Select(i => i[Constants.ManagePeopleAccountColName]));
                 PeopleManager.DeleteListItems(new List<string> { @"contoso\editor", "jane.doe" });
                 return before + "\n" + string.Join(";", PeopleManager.GetHiddenPeople());
             });
 
-            Assert.Equal("contoso\\editor;contoso\\reader|jane.doe\ncontoso\\reader", result);
+            Assert.Equal("contoso\\editor;contoso\\reader|jane.doe|contoso\\editor\ncontoso\\reader", result);
         }
 
         [Fact]

@@ -167,7 +167,7 @@ namespace PeopleDirectory.Tests
         {
             string html = Farm.Request("GET", Print + "?viewid=" + Views.Value[0] + "&start1=3&printoption=1", Admin).Text;
             Assert.Equal(People(string.Empty), Farm.GridRows(html).Select(r => r[0]));
-            Assert.Contains("<a href='mailto:", html);
+            Assert.Contains("<a href=\"mailto:", html);
             Assert.Contains("window.print();", html);
         }
 

@@ -9,9 +9,11 @@ namespace PeopleDirectory.Tests
     using System.IO;
     using System.Linq;
     using System.Web;
+    using System.Xml.Linq;
     using BraleTo.SharePoint.PeopleDirectory;
     using BraleTo.SharePoint.PeopleDirectory.Common;
     using BraleTo.SharePoint.PeopleDirectory.WebParts;
+    using Microsoft.SharePoint.Administration;
     using Xunit;
 
     /// <summary>The example farm with the product's lists, a profile view (id 2), a people list view (id 3) and hidden people.</summary>
@@ -80,6 +82,15 @@ namespace PeopleDirectory.Tests
             Assert.Equal("3:Erin Editor", Farm.Run(Profiles + SalesE + "start1=3", Admin, Search));
             Assert.Equal("3:Erin Editor,Emma Evans", Farm.Run(Profiles + SalesE + "listsortfield=PreferredName&listsortorder=2", Admin, Search));
             Assert.Equal("0:", Farm.Run(Profiles + "k=FirstName%3AZ*", Admin, Search));
+
+            // the search of all matches, from the first
+            Assert.Equal("3:Edward Young,Emma Evans,Erin Editor", Farm.Run(Profiles + SalesE, Admin, () =>
+            {
+                SearchView view;
+                SearchProcessor processor = new SearchProcessor(Parse(HttpContext.Current.Request.QueryString, out view));
+                processor.Search(true);
+                return processor.TotalRecordCount + ":" + Join(processor.SearchResult, "PreferredName");
+            }));
         }
 
         [Fact]
@@ -92,6 +103,7 @@ namespace PeopleDirectory.Tests
             Assert.Equal("3:Ethan Ellis:end", Farm.Run(People + SalesE + next, Admin, Search));
             Assert.Equal("3:Ethan Ellis,Erin Editor", Farm.Run(People + SalesE + "listsortfield=PreferredName&listsortorder=2", Admin, Search));
             Assert.Equal("0::end", Farm.Run(People + "k=FirstName%3AZ*", Admin, Search));
+            Assert.Equal("13:Adam Brooks,Alice Anderson", Farm.Run(People + "k=hello", Admin, Search));
         }
 
         [Fact]
@@ -101,7 +113,7 @@ namespace PeopleDirectory.Tests
             Assert.Equal(2, html.Split(new[] { "class=\"pd-card\"" }, System.StringSplitOptions.None).Length - 1);
             Assert.Contains("<a href=\"http://localhost/Person.aspx?accountname=contoso%5Cedward.young\">Edward Young</a>", html);
             Assert.Contains("<img alt=\"Edward Young\" width=\"40\" height=\"40\"", html);
-            Assert.Contains("IMNRC('edward.young@contoso.com')", html);
+            Assert.Contains("sip=\"edward.young@contoso.com\" onload=\"IMNRC(this.getAttribute('sip'));\"", html);
             Assert.Contains("Job Title: </span>Sales Director</div>", html);
 
             html = Farm.Run(People + SalesE, Admin, CardView);
@@ -134,6 +146,20 @@ namespace PeopleDirectory.Tests
             Assert.Equal(13, result[3].Split(',').Length);
             Assert.DoesNotContain("emma.evans", result[3]);
             Assert.Contains("contoso\\ethan.ellis", result[3]);
+            Assert.Equal(14, result[4].Split(',').Length);
+
+            // a calculated column's values ("string;#value") are offered once each
+            Assert.Equal("West,East", Farm.Run(Profiles, Admin, () =>
+            {
+                XElement list = FarmStore.Root.Descendants("List").Single(l => (string)l.Attribute("title") == "Contoso People");
+                list.Add(new XElement("Field", new XAttribute("name", "Region"), new XAttribute("displayName", "Region"), new XAttribute("type", "Calculated")));
+                foreach (XElement item in list.Elements("Item"))
+                {
+                    item.Add(new XElement("Value", new XAttribute("name", "Region"), "string;#" + (item.Elements("Value").Any(v => v.Value == "Seattle") ? "West" : "East")));
+                }
+
+                return Join(SearchFilters.GetFilterFromList("Region", null, SearchFarm.PeopleList), "Region");
+            }));
         }
 
         [Fact]
@@ -210,7 +236,8 @@ namespace PeopleDirectory.Tests
             return Join(SearchFilters.GetFilter("Department", SearchProcessor.GetManagePeople()), "Department") + "\n"
                 + Join(SearchFilters.GetFilter("PreferredName", SearchProcessor.GetManagePeople()), "PreferredName") + "\n"
                 + Join(SearchFilters.GetFilterFromList("Office", SearchProcessor.GetManagePeopleSPList(), SearchFarm.PeopleList), "Office") + "\n"
-                + Join(SearchFilters.GetFilterFromList("AccountName", SearchProcessor.GetManagePeopleSPList(), SearchFarm.PeopleList), "AccountName");
+                + Join(SearchFilters.GetFilterFromList("AccountName", SearchProcessor.GetManagePeopleSPList(), SearchFarm.PeopleList), "AccountName") + "\n"
+                + Join(SearchFilters.GetFilterFromList("WorkEmail", SearchProcessor.GetManagePeopleSPList(), SearchFarm.PeopleList), "WorkEmail");
         }
 
         /// <summary>The manage people page's picker.</summary>

@@ -1,4 +1,4 @@
-// Stand-in for SharePoint: CAML queries over a list's items, evaluated for real: <Where> with And/Or/Eq/Neq/Gt/Geq/
+// Stand-in for SharePoint: CAML queries over a list's items, evaluated for real: <Where> with And/Or (two conditions each)/Eq/Neq/Gt/Geq/
 // Lt/Leq/BeginsWith/Contains/IsNull/IsNotNull on <FieldRef Name=""/> and <Value Type="Text|Number|Counter|Integer|
 // Boolean|DateTime">; <OrderBy> (Ascending="FALSE" for descending; ties in ID order); RowLimit; paging through
 // ListItemCollectionPosition ("Paged=TRUE&p_<OrderBy field>=<value>&p_ID=<id>", with PagedPrev=TRUE for the page before).
@@ -246,6 +246,11 @@ namespace Microsoft.SharePoint
             }
 
             string op = condition.Name.LocalName;
+            if ((op == "And" || op == "Or") && condition.Elements().Count() != 2)
+            {
+                throw new SPException("Cannot complete this action: <" + op + "> takes exactly two conditions.");
+            }
+
             switch (op)
             {
                 case "And":

@@ -152,36 +152,44 @@ namespace VelnoVo
                         {
                             foreach (SPSite site in webApplication.Sites)
                             {
-                                site.AllowUnsafeUpdates = true;
                                 try
                                 {
-                                    site.Features.Remove(GeneralConstants.SiteScopedFeatureId, true);
-                                    site.Features.Remove(GeneralConstants.ManagePeopleListDefnFeatureId, true);
-                                    site.Features.Remove(GeneralConstants.ManagePropertiesListDefinitionFeatureId, true);
-                                }
-                                catch (Exception ex)
-                                {
-                                    LogException.WriteLog("Exception while Feature deactivation Details : " + ex.ToString(), "FeatureUninstalling");
-                                }
-
-                                SPList objSPList = site.OpenWeb().Lists["Web Part Gallery"];
-                                int n = 0;
-                                for (int i = objSPList.ItemCount - 1; i >= 0; i--)
-                                {
-                                    string strResult = objSPList.Items[i].Name;
-                                    strResult = strResult.Substring(0, strResult.IndexOf('.'));
-
-                                    if (GeneralConstants.PeopleDirectorySearchFilters == strResult ||
-                                            GeneralConstants.PeopleDirectorySearchResults == strResult)
+                                    site.AllowUnsafeUpdates = true;
+                                    try
                                     {
-                                        objSPList.Items[i].Delete();
-                                        LogException.WriteLog("Web Part : " + strResult + " is removed ", "FeatureUninstalling");
-                                        n++;
-                                        if (n == 2)
-                                            break;
+                                        site.Features.Remove(GeneralConstants.SiteScopedFeatureId, true);
+                                        site.Features.Remove(GeneralConstants.ManagePeopleListDefnFeatureId, true);
+                                        site.Features.Remove(GeneralConstants.ManagePropertiesListDefinitionFeatureId, true);
                                     }
+                                    catch (Exception ex)
+                                    {
+                                        LogException.WriteLog("Exception while Feature deactivation Details : " + ex.ToString(), "FeatureUninstalling");
+                                    }
+
+                                    SPList objSPList = site.RootWeb.Lists["Web Part Gallery"];
+                                    int n = 0;
+                                    for (int i = objSPList.ItemCount - 1; i >= 0; i--)
+                                    {
+                                        string strResult = objSPList.Items[i].Name;
+                                        strResult = strResult.Substring(0, strResult.IndexOf('.'));
+
+                                        if (GeneralConstants.PeopleDirectorySearchFilters == strResult ||
+                                                GeneralConstants.PeopleDirectorySearchResults == strResult)
+                                        {
+                                            objSPList.Items[i].Delete();
+                                            LogException.WriteLog("Web Part : " + strResult + " is removed ", "FeatureUninstalling");
+                                            n++;
+                                            if (n == 2)
+                                                break;
+                                        }
+                                    }
+                                    LogException.WriteLog("Feature removed ", "FeatureUninstalling");
                                 }
-                                LogException.WriteLog("Feature removed ", "FeatureUninstalling");
+                                finally
+                                {
+                                    // the enumerated site collection (and its root web) are released here
+                                    site.Dispose();
+                                }
                             }
                         }
 

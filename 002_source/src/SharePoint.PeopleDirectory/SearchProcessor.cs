@@ -516,8 +516,8 @@ namespace BraleTo.SharePoint.PeopleDirectory
 
                         while (!bIsEOFReaced)
                         {
-                            query.StartRow = 500;
-                            query.RowLimit = 50;
+                            query.StartRow = startRow;
+                            query.RowLimit = Constants.SearchRowLimit;
 
                             ResultTableCollection results = null;
                             try
@@ -890,13 +890,17 @@ namespace BraleTo.SharePoint.PeopleDirectory
                 {
                     foreach (string hiddenPeople in _hiddenPeople)
                     {
-                        conditionClause.Insert(0, "<And>");
-                        conditionClause.Append(string.Format("<Neq><FieldRef Name='{0}' /><Value Type='Text'>{1}</Value></Neq></And>", Constants.PropertyNameAccountNameListData, System.Security.SecurityElement.Escape(hiddenPeople)));
+                        conditionClause.Insert(0, bIsFirstClause ? string.Empty : "<And>");
+                        conditionClause.Append(string.Format("<Neq><FieldRef Name='{0}' /><Value Type='Text'>{1}</Value></Neq>{2}", Constants.PropertyNameAccountNameListData, System.Security.SecurityElement.Escape(hiddenPeople), bIsFirstClause ? string.Empty : "</And>"));
+                        bIsFirstClause = false;
                     }
                 }
 
-                conditionClause.Append("</Where>");
-                conditionClause.Insert(0, "<Where>");
+                if (!bIsFirstClause)
+                {
+                    conditionClause.Append("</Where>");
+                    conditionClause.Insert(0, "<Where>");
+                }
             }
             else
             {
@@ -1161,7 +1165,7 @@ namespace BraleTo.SharePoint.PeopleDirectory
           
             if (defaDisplayFideds != null)
             {
-                foreach (Field fld in Constants.DefaultDisplayFields)
+                foreach (Field fld in defaDisplayFideds)
                 {
                     if (_searchInfo.SelectFields != null && !_searchInfo.SelectFields.Contains(fld.Name))
                     {
@@ -1333,17 +1337,15 @@ namespace BraleTo.SharePoint.PeopleDirectory
                     DataColumn col = searchResult.Columns.Add();
                     col.ColumnName = Constants.DefaultManagePeoplePickerDisplayColumns[i].Name;
                 }
-                using (SPWeb rootWeb = SPContext.Current.Site.RootWeb)
+                SPWeb rootWeb = SPContext.Current.Site.RootWeb;
+                foreach (SPGroup g in rootWeb.Groups)
                 {
-                    foreach (SPGroup g in rootWeb.Groups)
+                    if (g.Name.ToLowerInvariant().Equals(matchName.ToLowerInvariant()))
                     {
-                        if (g.Name.ToLowerInvariant().Equals(matchName.ToLowerInvariant()))
-                        {
-                            DataRow dr = searchResult.Rows.Add();
-                            dr[Constants.PropertyNameAccountName] = g.Name;
-                            dr[Constants.PropertyNameUserName] = g.Name;
-                            dr[Constants.PropertyNameWorkEmail] = string.Empty;
-                        }
+                        DataRow dr = searchResult.Rows.Add();
+                        dr[Constants.PropertyNameAccountName] = g.Name;
+                        dr[Constants.PropertyNameUserName] = g.Name;
+                        dr[Constants.PropertyNameWorkEmail] = string.Empty;
                     }
                 }
 

@@ -69,11 +69,6 @@ namespace Microsoft.SharePoint.WebPartPages
             int i = 0;
             foreach (ToolPart part in parts)
             {
-                if (part == null)
-                {
-                    continue;
-                }
-
                 part.ID = "ToolPart" + (i++);
                 part.ParentToolPane = this;
                 part.WebPartToEdit = webPart;

@@ -144,6 +144,7 @@ namespace BraleTo.SharePoint.PeopleDirectory
         {
             try
             {
+                lblExceptionHandlingText.Visible = false;
                 bool mossInstalled = Utilities.IsMossInstalled;
                 try
                 {
@@ -222,7 +223,6 @@ namespace BraleTo.SharePoint.PeopleDirectory
                 {
                     ApplyClientSideChanges();
                 }
-                lblExceptionHandlingText.Visible = false;
                 SetAttributes();
                 SetLinkToManagePropertiesPage();
                 Page.Master.Page.Form.DefaultButton = btnTopSubmit.UniqueID;

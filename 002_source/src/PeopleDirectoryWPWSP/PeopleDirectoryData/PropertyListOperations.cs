@@ -16,16 +16,11 @@ namespace BraleTo.SharePoint.PeopleDirectory.Data
         /// <returns>List Item Collection</returns>
         internal static SPListItemCollection GetUserProfileProperties(string listName)
         {
-            string site = SPContext.Current.Site.RootWeb.Url;
-            using (SPSite objSite = new SPSite(site))
-            {
-                using (SPWeb objWeb = objSite.OpenWeb())
-                {
-                    SPList propertyList = objWeb.Lists[listName];
-                    SPListItemCollection items = propertyList.Items;
-                    return items;
-                }
-            }
+            // the context's root web: the returned items are read after this returns, so their web stays open
+            SPWeb objWeb = SPContext.Current.Site.RootWeb;
+            SPList propertyList = objWeb.Lists[listName];
+            SPListItemCollection items = propertyList.Items;
+            return items;
         }
 
         /// <summary>

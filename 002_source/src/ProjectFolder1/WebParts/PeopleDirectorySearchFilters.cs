@@ -526,7 +526,7 @@ namespace BraleTo.SharePoint.PeopleDirectory.WebParts
 
         public override ToolPart[] GetToolParts()
         {
-            ToolPart[] toolparts = new ToolPart[4];
+            ToolPart[] toolparts = new ToolPart[3];
             WebPartToolPart wptp = new WebPartToolPart();
             CustomPropertyToolPart custom = new CustomPropertyToolPart();
             ProductInfoToolPart productInfo = new ProductInfoToolPart();

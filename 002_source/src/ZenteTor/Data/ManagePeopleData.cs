@@ -100,20 +100,19 @@ namespace BraleTo.SharePoint.PeopleDirectory.Data
         internal static SPListItemCollection GetManagePeopleList()
         {
             SPListItemCollection objSPListItem = null;
-            using (SPWeb objWeb = SPContext.Current.Site.OpenWeb(SPContext.Current.Web.ServerRelativeUrl))
+
+            // the context's web: the returned items are read after this returns, so their web stays open
+            SPWeb objWeb = SPContext.Current.Web;
+            SPList objSPList = objWeb.Lists.TryGetList(Constants.ManagePeopleListName);
+
+            if (objSPList != null)
             {
-                SPList objSPList = objWeb.Lists.TryGetList(Constants.ManagePeopleListName);
-
-                if (objSPList != null)
-                {
-                    SPView objView = objSPList.DefaultView;
-                    SPQuery objQuery = new SPQuery(objView);
-                    objQuery.ViewFields = "<FieldRef Name='AccountDisplayName'/>";
-                    objSPListItem = objSPList.GetItems(objQuery);
-                }
-
-
+                SPView objView = objSPList.DefaultView;
+                SPQuery objQuery = new SPQuery(objView);
+                objQuery.ViewFields = "<FieldRef Name='AccountDisplayName'/>";
+                objSPListItem = objSPList.GetItems(objQuery);
             }
+
             return objSPListItem;
         }
 
@@ -214,18 +213,17 @@ namespace BraleTo.SharePoint.PeopleDirectory.Data
 
         internal static SPListItemCollection GetManagePeopleList(int dataSource)
         {
-            using (SPWeb objWeb = SPContext.Current.Site.OpenWeb(SPContext.Current.Web.ServerRelativeUrl))
-            {
-                SPList objSPList = objWeb.Lists[Constants.ManagePeopleListName];
+            // the context's web: the returned items are read after this returns, so their web stays open
+            SPWeb objWeb = SPContext.Current.Web;
+            SPList objSPList = objWeb.Lists[Constants.ManagePeopleListName];
 
-                SPListItemCollection objSPListItem;
-                SPView objView = objSPList.DefaultView;
-                SPQuery objQuery = new SPQuery(objView);
-                objQuery.Query = string.Format("<Where><Eq><FieldRef Name='{0}'/><Value Type='Number'>" + dataSource + "</Value></Eq></Where>", "DataSource");
-                objQuery.ViewFields = string.Format("<FieldRef Name='{0}'/>", "AccountDisplayName");
-                objSPListItem = objSPList.GetItems(objQuery);
-                return objSPListItem;
-            }
+            SPListItemCollection objSPListItem;
+            SPView objView = objSPList.DefaultView;
+            SPQuery objQuery = new SPQuery(objView);
+            objQuery.Query = string.Format("<Where><Eq><FieldRef Name='{0}'/><Value Type='Number'>" + dataSource + "</Value></Eq></Where>", "DataSource");
+            objQuery.ViewFields = string.Format("<FieldRef Name='{0}'/>", "AccountDisplayName");
+            objSPListItem = objSPList.GetItems(objQuery);
+            return objSPListItem;
         }
 
 

@@ -378,7 +378,7 @@ namespace BraleTo.SharePoint.PeopleDirectory.Data
 
                     if (dtManagedPeople.Rows[i][filterField.ToUpperInvariant()].ToString() != string.Empty)
                     {
-                        if (i == 0)
+                        if (query.Length == 0)
                         {
                             query.Append(subQueryString);
                         }
@@ -397,7 +397,7 @@ namespace BraleTo.SharePoint.PeopleDirectory.Data
                 queryString.Append("</Where>");
             }
 
-            return string.Format(queryString.ToString(), query.ToString());
+            return query.Length == 0 ? "<Where>" + clause + "</Where>" : string.Format(queryString.ToString(), query.ToString());
         }
 
         /// <summary>

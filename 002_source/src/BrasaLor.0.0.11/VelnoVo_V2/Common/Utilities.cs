@@ -503,10 +503,8 @@ namespace BraleTo.SharePoint.PeopleDirectory.Common
                     }
                 }
             }
-            //add where as first item
-            sb.Insert(0, "<Where>");
-            //append the rest of the query
-            sb.Append("<And><Eq><FieldRef Name='").Append(andFieldName).Append("' /><Value Type='Number'>").Append(EscapeCamlValue(andItem)).Append("</Value></Eq>");
+            //add where and the And with its first condition before the Or conditions
+            sb.Insert(0, "<Where><And><Eq><FieldRef Name='" + andFieldName + "' /><Value Type='Number'>" + EscapeCamlValue(andItem) + "</Value></Eq>");
             if (isOneItem)
             {
                 sb.Append("<Eq><FieldRef Name='").Append(orFieldName).Append("' /><Value Type='Text'>").Append(EscapeCamlValue(orItemNames[0])).Append("</Value></Eq>");
@@ -698,13 +696,13 @@ namespace BraleTo.SharePoint.PeopleDirectory.Common
                     foreach (SPListItem webRecord in resultTable)
                     {
                         titlesTemp = webRecord[fieldName] == null ? null : webRecord[fieldName].ToString();
+                        if (isCalculatedField && titlesTemp != null)
+                        {
+                            titlesTemp = titlesTemp.Substring(titlesTemp.IndexOf("#") + 1);
+                        }
 
                         if (!string.IsNullOrEmpty(titlesTemp) && !processingTitlesListCheckValuesTemp.Contains(titlesTemp.ToLower()))
                         {
-                            if (isCalculatedField)
-                            {
-                                titlesTemp = titlesTemp.Substring(titlesTemp.IndexOf("#") + 1);
-                            }
                             processingTitlesListTemp.Add(titlesTemp);
                             processingTitlesListCheckValuesTemp.Add(titlesTemp.ToLower());
                         }

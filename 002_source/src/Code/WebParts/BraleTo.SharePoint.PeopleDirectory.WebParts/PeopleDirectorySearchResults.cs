@@ -354,7 +354,7 @@ namespace BraleTo.SharePoint.PeopleDirectory.WebParts
                                     if (!string.IsNullOrEmpty(this._searchInfo.SortField))
                                     {
                                         pagingInfo = string.Format("Paged=TRUE~p_{0}={1}~p_ID={2}~PageFirstRow={3}", this._searchInfo.SortField,
-                                                           searchResult.Rows[searchResult.Rows.Count - 1][this._searchInfo.SortField],
+                                                           Uri.EscapeDataString(searchResult.Rows[searchResult.Rows.Count - 1][this._searchInfo.SortField].ToString()),
                                                            searchResult.Rows[searchResult.Rows.Count - 1]["ID"],
                                                            searchResult.Rows[0]["ID"]);
                                     }
@@ -375,7 +375,7 @@ namespace BraleTo.SharePoint.PeopleDirectory.WebParts
                                         if (!string.IsNullOrEmpty(this._searchInfo.SortField))
                                         {
                                             prevPagingInfo = string.Format("Paged=TRUE~PagedPrev=TRUE~p_{0}={1}~p_ID={2}~PageLasttRow={3}", this._searchInfo.SortField,
-                                                           searchResult.Rows[0][this._searchInfo.SortField],
+                                                           Uri.EscapeDataString(searchResult.Rows[0][this._searchInfo.SortField].ToString()),
                                                            searchResult.Rows[0]["ID"],
                                                            searchResult.Rows[searchResult.Rows.Count - 1]["ID"]);
                                         }
@@ -621,7 +621,7 @@ namespace BraleTo.SharePoint.PeopleDirectory.WebParts
             sb.Append(first ? string.Empty : "&");
             sb.Append(Constants.QsStartRecord);
             sb.Append("=");
-            sb.Append(pagingInfo);
+            sb.Append(Utilities.UrlKeyValueEncode(pagingInfo));
             sb.Append("&");
             sb.Append(Constants.QsPage);
             sb.Append("=");
@@ -909,7 +909,7 @@ namespace BraleTo.SharePoint.PeopleDirectory.WebParts
                     // makes work email hyperlink
                     if (this._isWorkEmailPresent && (this._workEmailColumnID < e.Row.Cells.Count))
                     {
-                        e.Row.Cells[this._workEmailColumnID].Text = "<a href='mailto:" + e.Row.Cells[this._workEmailColumnID].Text.Trim() + "' >" + e.Row.Cells[this._workEmailColumnID].Text + "</a>";
+                        e.Row.Cells[this._workEmailColumnID].Text = "<a href=\"mailto:" + e.Row.Cells[this._workEmailColumnID].Text.Trim() + "\" >" + e.Row.Cells[this._workEmailColumnID].Text + "</a>";
                     }
                 }
 

@@ -325,9 +325,9 @@ namespace BraleTo.SharePoint.PeopleDirectory
                     if (this._isWorkEmailPresent &&
                         this._workEmailColumnID < e.Row.Cells.Count)
                     {
-                        e.Row.Cells[this._workEmailColumnID].Text = "<a href='mailto:" +
+                        e.Row.Cells[this._workEmailColumnID].Text = "<a href=\"mailto:" +
                                                                     e.Row.Cells[this._workEmailColumnID].Text.Trim() +
-                                                                    "' >" + e.Row.Cells[this._workEmailColumnID].Text +
+                                                                    "\" >" + e.Row.Cells[this._workEmailColumnID].Text +
                                                                     "</a>";
                     }
                 }

@@ -41,7 +41,7 @@
         <td class="pd-card-details" valign="top">
           <div class="pd-card-name">
             <xsl:if test="$ShowOnlinePresence and string(workemail) != ''">
-              <img src="/_layouts/images/imnhdr.gif" alt="Online Presence" ShowOfflinePawn="1" style="width:12px; height:12px; border:0; vertical-align:middle; margin-right:5px;" onload="IMNRC('{workemail}');" id="CSRP_IN_{position()},type=smtp" />
+              <img src="/_layouts/images/imnhdr.gif" alt="Online Presence" ShowOfflinePawn="1" style="width:12px; height:12px; border:0; vertical-align:middle; margin-right:5px;" sip="{workemail}" onload="IMNRC(this.getAttribute('sip'));" id="CSRP_IN_{position()},type=smtp" />
             </xsl:if>
             <xsl:choose>
               <xsl:when test="$ShowMySiteLink and string($link) != ''">
