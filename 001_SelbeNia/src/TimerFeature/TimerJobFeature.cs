@@ -43,8 +43,7 @@ namespace TimerFeature
                     }
                     else
                     {
-                        string strSolutionNotDeployedMsg = GeneralConstants.SolutionNotDeployedExceptionMsg;
-                        throw new Exception(strSolutionNotDeployedMsg);
+                        throw new Exception(GeneralConstants.SolutionNotDeployedExceptionMsg);
                     }
                 }
             }

@@ -41,8 +41,7 @@ namespace VelnoVo
                     }
                     else
                     {
-                        string strSolutionNotDeployedMsg = GeneralConstants.SolutionNotDeployedExceptionMsg;
-                        throw new Exception(strSolutionNotDeployedMsg);
+                        throw new Exception(GeneralConstants.SolutionNotDeployedExceptionMsg);
                     }
                 }
             }
@@ -85,7 +84,7 @@ namespace VelnoVo
                         }
 
                         SPList objSPList = objSPSite.GetCatalog(SPListTemplateType.WebPartCatalog);
-                        int n = 0;
+                        int removedCount = 0;
                         for (int i = objSPList.ItemCount - 1; i >= 0; i--)
                         {
                             string strResult = objSPList.Items[i].Name;
@@ -97,8 +96,8 @@ namespace VelnoVo
                                 // Delete the Web Part from Web Part Gallery.
                                 objSPList.Items[i].Delete();
                                 LogException.WriteLog("Web Part : " + strResult + " is removed ", "FeatureDeActivated");
-                                n++;
-                                if (n == 2)
+                                removedCount++;
+                                if (removedCount == 2)
                                     break;
                             }
                         }
@@ -167,7 +166,7 @@ namespace VelnoVo
                                     }
 
                                     SPList objSPList = site.RootWeb.Lists["Web Part Gallery"];
-                                    int n = 0;
+                                    int removedCount = 0;
                                     for (int i = objSPList.ItemCount - 1; i >= 0; i--)
                                     {
                                         string strResult = objSPList.Items[i].Name;
@@ -178,8 +177,8 @@ namespace VelnoVo
                                         {
                                             objSPList.Items[i].Delete();
                                             LogException.WriteLog("Web Part : " + strResult + " is removed ", "FeatureUninstalling");
-                                            n++;
-                                            if (n == 2)
+                                            removedCount++;
+                                            if (removedCount == 2)
                                                 break;
                                         }
                                     }
