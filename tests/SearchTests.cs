@@ -221,13 +221,13 @@ namespace PeopleDirectory.Tests
             SearchView view;
             SearchProcessor processor = new SearchProcessor(Parse(query, out view));
             processor.ParsePredicatesAndFreeText();
-            Dictionary<string, string> filters = processor.ParsedFilterValueParis;
+            Dictionary<string, string> filters = processor.ParsedFilterValuePairs;
             string queryString = processor.GetSearchQueryString(filters, query, new Dictionary<string, string> { { Constants.QsViewId, "2" } });
 
             SearchProcessor again = new SearchProcessor(Parse(HttpUtility.ParseQueryString(queryString), out view));
             again.ParsePredicatesAndFreeText();
             return string.Join("|", filters.Select(p => p.Key + "=" + p.Value)) + "\n"
-                + string.Join("|", again.ParsedFilterValueParis.Select(p => p.Key + "=" + p.Value)) + "\n" + queryString;
+                + string.Join("|", again.ParsedFilterValuePairs.Select(p => p.Key + "=" + p.Value)) + "\n" + queryString;
         }
 
         /// <summary>The filters web part's drop-down values: profiles, then the people list.</summary>

@@ -640,8 +640,7 @@ namespace BraleTo.SharePoint.PeopleDirectory
         private void FillFilterSourceDdl()
         {
             listBoxFilterSource.Items.Clear();
-            FieldCollection profileIndexedFields = new FieldCollection();
-            profileIndexedFields = FieldCollection.GetProfileIndexedFields();
+            FieldCollection profileIndexedFields = FieldCollection.GetProfileIndexedFields();
             for (int i = 0; i < profileIndexedFields.Count; i++)
             {
                 bool isSpListData = true;
@@ -940,9 +939,7 @@ namespace BraleTo.SharePoint.PeopleDirectory
                         searchViewItem.Add(Constants.ListColumnNameDataSourceType, ((int)dataSource).ToString());
                         searchViewItem.Add(Constants.ListColumnNameUserInfoListUrl, strUserInfoListUrl);
                     }
-                int createViewItemId;
-                createViewItemId = SearchView.CreateView(searchViewItem);
-                return createViewItemId;
+                return SearchView.CreateView(searchViewItem);
             }
             catch (Exception ex)
             {
@@ -960,7 +957,6 @@ namespace BraleTo.SharePoint.PeopleDirectory
         /// <returns></returns>
         private bool CheckForDuplicateViewName()
         {
-            bool duplicateViewName;
             try
             {
                 string viewName = txtViewName.Text.Trim();
@@ -968,8 +964,7 @@ namespace BraleTo.SharePoint.PeopleDirectory
                 {
                     viewName = viewName.Replace(Constants.InvaildChar, Constants.ReplacingChar);
                 }
-                duplicateViewName = SearchView.CheckForDuplicateViewName(viewName);
-                return duplicateViewName;
+                return SearchView.CheckForDuplicateViewName(viewName);
             }
             catch (Exception ex)
             {
@@ -1050,7 +1045,7 @@ namespace BraleTo.SharePoint.PeopleDirectory
             try
             {
                 sortDropDownList.Items.Clear();
-                bool isTechEdited = false;
+                bool isSameDataSource = false;
                 SearchView viewItem = null;
                 FieldCollection defaultDisplayFields = rbDataSource.SelectedIndex == 0 ? Constants.DefaultDisplayFields : Constants.DefaultDisplayFieldsListData;
                 FieldCollection defaultFilters = rbDataSource.SelectedIndex == 0 ? Constants.DefaultFilterFields : Constants.DefaultFilterFieldsListData;
@@ -1060,7 +1055,7 @@ namespace BraleTo.SharePoint.PeopleDirectory
                     viewItem = new SearchView(int.Parse(queryStringViewId, CultureInfo.InvariantCulture));
                     if (viewItem.DataSource.ToString().ToLowerInvariant().Equals(rbDataSource.SelectedValue.ToString().ToLowerInvariant()))
                     {
-                        isTechEdited = true;
+                        isSameDataSource = true;
                     }
                 }
                 if (rbDataSource.SelectedIndex == 0)
@@ -1069,7 +1064,7 @@ namespace BraleTo.SharePoint.PeopleDirectory
                     btnListPicker.Disabled = true;
                     FillDisplayColumnsSourceDdl();
                     FillFilterSourceDdl();
-                    if (!isTechEdited)
+                    if (!isSameDataSource)
                     {
                         FillDisplayColumnsDestinationDdl();
                         FillFilterDestinationDdl();
@@ -1106,7 +1101,7 @@ namespace BraleTo.SharePoint.PeopleDirectory
                     }
                     FillDisplayColumnsSourceDdl(txtUserInfoListUrl.Text.Trim());
                     FillFilterSourceDdl(txtUserInfoListUrl.Text.Trim());
-                    if (!isTechEdited)
+                    if (!isSameDataSource)
                     {
                         FillDisplayColumnsDestinationDdl();
                         FillFilterDestinationDdl();
@@ -1122,7 +1117,7 @@ namespace BraleTo.SharePoint.PeopleDirectory
                         }
                     }
                 }
-                if (isTechEdited)
+                if (isSameDataSource)
                 {
                     GetDisplayFields(defaultDisplayFields, viewItem);
                     GetFilters(defaultFilters, viewItem);

@@ -95,7 +95,6 @@ namespace BraleTo.SharePoint.PeopleDirectory
                 this.grvPrintPeople.Attributes.Add("style", "font-family:verdana,arial,helvetica,sans-serif;font-size:9pt;");
                 this.grvPrintPeople.AlternatingRowStyle.BackColor = ColorTranslator.FromHtml("#f9f9f9");
                 this.grvPrintPeople.CellPadding = 3;
-                this.grvPrintPeople.CellPadding = 3;
                 this.grvPrintPeople.HeaderStyle.ForeColor = ColorTranslator.FromHtml("#3966bf");
 
                 if (this.Page.Request.QueryString[Constants.QsSearchKey] != null ||

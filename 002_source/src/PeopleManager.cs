@@ -72,8 +72,7 @@ namespace BraleTo.SharePoint.PeopleDirectory
                     for (int j = 0; j < ppManagePeople.ResolvedEntities.Count; j++)
                     {
                         PickerEntity user = (PickerEntity)ppManagePeople.ResolvedEntities[j];
-                        SPUserInfo userEntity;
-                        userEntity = new SPUserInfo();
+                        SPUserInfo userEntity = new SPUserInfo();
                         userEntity.LoginName = user.DisplayText;
                         if (isGroup(web, userEntity))
                         {
@@ -259,8 +258,7 @@ namespace BraleTo.SharePoint.PeopleDirectory
             IEnumerable<string> userPickerValues = usersCollection
                                                     .Where(s => !string.IsNullOrEmpty(s.Trim()))
                                                     .Select(s => s.Trim());
-            List<string> userValues = userPickerValues.ToList();
-            return userValues;
+            return userPickerValues.ToList();
         }
     }
 }

@@ -27,7 +27,7 @@ namespace BraleTo.SharePoint.PeopleDirectory
         private string _fullTextQuery;
         private string _freeText;
 
-        private Dictionary<string, string> _parsedFilterValueParis;
+        private Dictionary<string, string> _parsedFilterValuePairs;
 
         private int _totalRecordCount;
         private int _databaseTime;
@@ -56,9 +56,9 @@ namespace BraleTo.SharePoint.PeopleDirectory
         /// <summary>
         /// Gets the dictionary of parsed filter-value pairs.
         /// </summary>
-        public Dictionary<string, string> ParsedFilterValueParis
+        public Dictionary<string, string> ParsedFilterValuePairs
         {
-            get { return _parsedFilterValueParis; }
+            get { return _parsedFilterValuePairs; }
         }
 
         /// <summary>
@@ -125,8 +125,7 @@ namespace BraleTo.SharePoint.PeopleDirectory
         private void SearchCustomList(string userInfoListUrl)
         {
             string queryDisplay = null;
-            string queryCAML = string.Empty;
-            queryCAML = ComposeCAMLQuery(ref queryDisplay);
+            string queryCAML = ComposeCAMLQuery(ref queryDisplay);
 
             if (!string.IsNullOrEmpty(_searchInfo.SortField) && !string.IsNullOrEmpty(_searchInfo.SortOrder.ToString()))
             {
@@ -414,9 +413,7 @@ namespace BraleTo.SharePoint.PeopleDirectory
                         _isEodOfList = true;
                     }
 
-                    XmlTextWriter xmlWriter = new XmlTextWriter(resultWriter);
-
-                    using (xmlWriter)
+                    using (XmlTextWriter xmlWriter = new XmlTextWriter(resultWriter))
                     {
                         xmlWriter.WriteProcessingInstruction("xml", "version=\"1.0\" encoding=\"UTF-8\"");
                         xmlWriter.WriteStartElement("documentelement");
@@ -678,7 +675,7 @@ namespace BraleTo.SharePoint.PeopleDirectory
             _freeText = unparsedKeyword;
             if (!string.IsNullOrEmpty(unparsedKeyword))
             {
-                _parsedFilterValueParis = new Dictionary<string, string>();
+                _parsedFilterValuePairs = new Dictionary<string, string>();
                 if (_searchInfo.SearchFilters != null && _searchInfo.SearchFilters.Count > 0)
                 {
                     foreach (Field fld in _searchInfo.SearchFilters)
@@ -726,7 +723,7 @@ namespace BraleTo.SharePoint.PeopleDirectory
 
                         if (!string.IsNullOrEmpty(matchedValue))
                         {
-                            _parsedFilterValueParis.Add(fld.Name, matchedValue);
+                            _parsedFilterValuePairs.Add(fld.Name, matchedValue);
                             _freeText = System.Text.RegularExpressions.Regex.Replace(_freeText, System.Text.RegularExpressions.Regex.Escape(fld.Name + ":" + matchedValue), string.Empty, System.Text.RegularExpressions.RegexOptions.IgnoreCase | System.Text.RegularExpressions.RegexOptions.CultureInvariant | System.Text.RegularExpressions.RegexOptions.RightToLeft);
                         }
                     }
@@ -741,7 +738,7 @@ namespace BraleTo.SharePoint.PeopleDirectory
             }
             else
             {
-                _parsedFilterValueParis = null;
+                _parsedFilterValuePairs = null;
                 _freeText = string.Empty;
             }
         }       
@@ -772,7 +769,7 @@ namespace BraleTo.SharePoint.PeopleDirectory
                     SPListItemCollection resultsSearchList = searchList.GetItems(newSPQuery);
                     int resultCount = searchList.ItemCount;
 
-                    int resultCount1 = 0;
+                    int appendedCount = 0;
 
                     if (resultCount == 0)
                     {
@@ -783,9 +780,9 @@ namespace BraleTo.SharePoint.PeopleDirectory
                     fullQuery.Append(" and ( ");
                     foreach (SPListItem item in resultsSearchList)
                     {
-                        resultCount1 = resultCount1 + 1;
+                        appendedCount = appendedCount + 1;
                         fullQuery.Append(searchField).Append(Convert.ToString(item["AccountDisplayName"], CultureInfo.InvariantCulture).Replace("'", "''")).Append("'");
-                        if (resultCount1 != resultsSearchList.Count)
+                        if (appendedCount != resultsSearchList.Count)
                         {
                             fullQuery.Append(operation).Append(" ");
                         }
@@ -833,9 +830,9 @@ namespace BraleTo.SharePoint.PeopleDirectory
             bool bIsFirstClause = true;
 
             this.ParsePredicatesAndFreeText();
-            if (_parsedFilterValueParis != null)
+            if (_parsedFilterValuePairs != null)
             {
-                foreach (string k in _parsedFilterValueParis.Keys)
+                foreach (string k in _parsedFilterValuePairs.Keys)
                 {
                     if (!bIsFirstClause)
                     {
@@ -845,14 +842,14 @@ namespace BraleTo.SharePoint.PeopleDirectory
                     bIsFirstClause = false;
                     if (_searchInfo.SearchPredicate == BraleTo.SharePoint.PeopleDirectory.Common.SearchPredicate.MatchExactWords || _searchInfo.SearchPredicate == BraleTo.SharePoint.PeopleDirectory.Common.SearchPredicate.Like)
                     {
-                        conditionClause.Append("CONTAINS(").Append(k).Append(" ,'\"").Append(_parsedFilterValueParis[k].Replace("'", "''")).Append("\"')");                           
+                        conditionClause.Append("CONTAINS(").Append(k).Append(" ,'\"").Append(_parsedFilterValuePairs[k].Replace("'", "''")).Append("\"')");                           
                     }
                     else
                     {
                         conditionClause.Append("CONTAINS(");
                         conditionClause.Append(k);
                         conditionClause.Append(",'");
-                        conditionClause.Append(_parsedFilterValueParis[k].Replace("'", "''"));
+                        conditionClause.Append(_parsedFilterValuePairs[k].Replace("'", "''"));
                         conditionClause.Append("')");
                     }
                 }
@@ -864,34 +861,34 @@ namespace BraleTo.SharePoint.PeopleDirectory
         /// Gets the search conditions (namely, the predicates) in CAML format.
         /// </summary>
         /// <returns>The conditions in CAML format.</returns>
-        private string GetPredicatesAsCAMLQuery(List<string> _hiddenPeople)
+        private string GetPredicatesAsCAMLQuery(List<string> hiddenPeople)
         {
             StringBuilder conditionClause = new StringBuilder();
             bool bIsFirstClause = true;
 
             this.ParsePredicatesAndFreeText();
-            if (_parsedFilterValueParis != null)
+            if (_parsedFilterValuePairs != null)
             {
-                foreach (string k in _parsedFilterValueParis.Keys)
+                foreach (string k in _parsedFilterValuePairs.Keys)
                 {
                     if (bIsFirstClause)
                     {
-                        conditionClause.Append(string.Format("<BeginsWith><FieldRef Name='{0}' /><Value Type='Text'>{1}</Value></BeginsWith>", k, System.Security.SecurityElement.Escape(_parsedFilterValueParis[k].Replace("*", ""))));
+                        conditionClause.Append(string.Format("<BeginsWith><FieldRef Name='{0}' /><Value Type='Text'>{1}</Value></BeginsWith>", k, System.Security.SecurityElement.Escape(_parsedFilterValuePairs[k].Replace("*", ""))));
                         bIsFirstClause = false;
                     }
                     else
                     {
-                        conditionClause.Append(string.Format("<BeginsWith><FieldRef Name='{0}' /><Value Type='Text'>{1}</Value></BeginsWith></And>", k, System.Security.SecurityElement.Escape(_parsedFilterValueParis[k].Replace("*", ""))));
+                        conditionClause.Append(string.Format("<BeginsWith><FieldRef Name='{0}' /><Value Type='Text'>{1}</Value></BeginsWith></And>", k, System.Security.SecurityElement.Escape(_parsedFilterValuePairs[k].Replace("*", ""))));
                         conditionClause.Insert(0, "<And>");
                     }
                 }
 
-                if (_hiddenPeople != null && _hiddenPeople.Count > 0)
+                if (hiddenPeople != null && hiddenPeople.Count > 0)
                 {
-                    foreach (string hiddenPeople in _hiddenPeople)
+                    foreach (string hiddenPerson in hiddenPeople)
                     {
                         conditionClause.Insert(0, bIsFirstClause ? string.Empty : "<And>");
-                        conditionClause.Append(string.Format("<Neq><FieldRef Name='{0}' /><Value Type='Text'>{1}</Value></Neq>{2}", Constants.PropertyNameAccountNameListData, System.Security.SecurityElement.Escape(hiddenPeople), bIsFirstClause ? string.Empty : "</And>"));
+                        conditionClause.Append(string.Format("<Neq><FieldRef Name='{0}' /><Value Type='Text'>{1}</Value></Neq>{2}", Constants.PropertyNameAccountNameListData, System.Security.SecurityElement.Escape(hiddenPerson), bIsFirstClause ? string.Empty : "</And>"));
                         bIsFirstClause = false;
                     }
                 }
@@ -906,19 +903,19 @@ namespace BraleTo.SharePoint.PeopleDirectory
             {
                 int count = 0;
 
-                if (_hiddenPeople != null && _hiddenPeople.Count > 0)
+                if (hiddenPeople != null && hiddenPeople.Count > 0)
                 {
-                    foreach (string hiddenPeople in _hiddenPeople)
+                    foreach (string hiddenPerson in hiddenPeople)
                     {
                         if (count == 0)
                         {
-                            conditionClause.Append(string.Format("<Neq><FieldRef Name='{0}' /><Value Type='Text'>{1}</Value></Neq>", Constants.PropertyNameAccountNameListData, System.Security.SecurityElement.Escape(hiddenPeople)));
+                            conditionClause.Append(string.Format("<Neq><FieldRef Name='{0}' /><Value Type='Text'>{1}</Value></Neq>", Constants.PropertyNameAccountNameListData, System.Security.SecurityElement.Escape(hiddenPerson)));
 
                         }                  
                         else
                         {
                             conditionClause.Insert(0, "<And>");
-                            conditionClause.Append(string.Format("<Neq><FieldRef Name='{0}' /><Value Type='Text'>{1}</Value></Neq></And>", Constants.PropertyNameAccountNameListData, System.Security.SecurityElement.Escape(hiddenPeople)));
+                            conditionClause.Append(string.Format("<Neq><FieldRef Name='{0}' /><Value Type='Text'>{1}</Value></Neq></And>", Constants.PropertyNameAccountNameListData, System.Security.SecurityElement.Escape(hiddenPerson)));
                         }
 
                         count++;
@@ -1133,11 +1130,11 @@ namespace BraleTo.SharePoint.PeopleDirectory
         {
             StringBuilder fullQuery = new StringBuilder();
 
-            FieldCollection defaDisplayFideds = (_searchInfo.DataSourceType == BraleTo.SharePoint.PeopleDirectory.Common.UserDataSource.UserProfile) ? Constants.DefaultDisplayFields : Constants.DefaultDisplayFieldsListData;
+            FieldCollection defaultDisplayFields = (_searchInfo.DataSourceType == BraleTo.SharePoint.PeopleDirectory.Common.UserDataSource.UserProfile) ? Constants.DefaultDisplayFields : Constants.DefaultDisplayFieldsListData;
 
             if (_searchInfo.SelectFields == null || _searchInfo.SelectFields.Count <= 0)
             {
-                if (defaDisplayFideds == null || defaDisplayFideds.Count <= 0)
+                if (defaultDisplayFields == null || defaultDisplayFields.Count <= 0)
                 {
                     _searchInfo.SelectFields = new FieldCollection();
 
@@ -1163,9 +1160,9 @@ namespace BraleTo.SharePoint.PeopleDirectory
                 }
             }
           
-            if (defaDisplayFideds != null)
+            if (defaultDisplayFields != null)
             {
-                foreach (Field fld in defaDisplayFideds)
+                foreach (Field fld in defaultDisplayFields)
                 {
                     if (_searchInfo.SelectFields != null && !_searchInfo.SelectFields.Contains(fld.Name))
                     {
@@ -1185,7 +1182,7 @@ namespace BraleTo.SharePoint.PeopleDirectory
                     {
                         shouldSkip = true;
                     }
-                    else if (Constants.DefaultDisplayFields != null && defaDisplayFideds.Contains(fld.Name))
+                    else if (Constants.DefaultDisplayFields != null && defaultDisplayFields.Contains(fld.Name))
                     {
                         shouldSkip = true;
                     }         
@@ -1284,8 +1281,7 @@ namespace BraleTo.SharePoint.PeopleDirectory
         /// <returns></returns>
         public DataTable SearchPickerPeople(string matchName)
         {
-            string fullTextQuery = string.Empty;
-            fullTextQuery = ComposeQuery(matchName);
+            string fullTextQuery = ComposeQuery(matchName);
 
             DataTable searchResult = new DataTable();
 
@@ -1362,7 +1358,6 @@ namespace BraleTo.SharePoint.PeopleDirectory
         /// <returns></returns>
         internal static string ComposeQuery(string matchName)
         {
-            string fullQuery = string.Empty;
             string property = matchName.Trim().Replace("'", "''") + '%';
 
             bool isWriting = false;
@@ -1392,14 +1387,14 @@ namespace BraleTo.SharePoint.PeopleDirectory
 
             fullTextQuery.Append(" FROM scope() WHERE (");
             fullTextQuery.Append(" \"SCOPE\" ='People')");
-            bool isWriting1 = false;
+            bool isWritingFilter = false;
             fullTextQuery.Append(" AND (");
 
             if (Constants.DefaultManagePeoplePickerFilterColumns != null && Constants.DefaultManagePeoplePickerFilterColumns.Count > 0)
             {
                 for (int j = 0; j < Constants.DefaultManagePeoplePickerFilterColumns.Count; j++)
                 {
-                    if (isWriting1)
+                    if (isWritingFilter)
                     {
                         fullTextQuery.Append(" Or ");
                     }
@@ -1411,15 +1406,14 @@ namespace BraleTo.SharePoint.PeopleDirectory
 
                     if (j == 0)
                     {
-                        isWriting1 = true;
+                        isWritingFilter = true;
                     }
                 }
             }
 
             fullTextQuery.Append(")");
 
-            fullQuery = fullTextQuery.ToString();
-            return fullQuery;
+            return fullTextQuery.ToString();
         }
 
         /// <summary>

@@ -202,7 +202,7 @@ namespace BraleTo.SharePoint.PeopleDirectory
             _viewType = SearchResultViewType.CardView;
             _isDefaultView = false;
             _showMySiteImage = true;
-            _imageDimension = 50;
+            _imageDimension = Constants.DefaultImageWidth;
             _sortField = Constants.PropertyNamePreferredName;
             _sortOrder = SortOrder.Ascending;
             _pageSize = Constants.DefaultPageSize;
@@ -324,17 +324,12 @@ namespace BraleTo.SharePoint.PeopleDirectory
         // Add a new SearchView to the view list
         public static int CreateView(Dictionary<string, string> fields)
         {
-
-            int newListItemId = ViewData.Instance.AddListItem(fields);
-
-            return newListItemId;
+            return ViewData.Instance.AddListItem(fields);
         }
 
         public static bool DeleteView(int id)
         {
-            bool result = ViewData.Instance.DeleteView(id);
-
-            return result;
+            return ViewData.Instance.DeleteView(id);
         }
 
         #endregion

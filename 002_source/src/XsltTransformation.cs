@@ -60,7 +60,7 @@ namespace BraleTo.SharePoint.PeopleDirectory
                                     {
 
                                         //Execute method to transform the XML with XSL Style Sheet.
-                                        XPathDocument doc = new XPathDocument((XmlReader)dataReader);
+                                        XPathDocument doc = new XPathDocument(dataReader);
                                         xslt.Transform(doc, xsltArgs, writer);
 
                                         //Assign memory stream to input string.

@@ -16,14 +16,7 @@ namespace BraleTo.SharePoint.PeopleDirectory.Common
 
         public static string GetLocalizedString(string key)
         {
-            string LocalisedString = null;
-            LocalisedString =
-            (string)HttpContext.GetGlobalResourceObject("VelnoVo", key, System.Globalization.CultureInfo.CurrentCulture);
-            if (LocalisedString != null)
-            {
-                return LocalisedString;
-            }
-            return null;
+            return (string)HttpContext.GetGlobalResourceObject("VelnoVo", key, System.Globalization.CultureInfo.CurrentCulture);
         }
         #region Utilities
 
@@ -148,8 +141,8 @@ namespace BraleTo.SharePoint.PeopleDirectory.Common
             }
 
             System.Text.StringBuilder sb = new System.Text.StringBuilder(255);
-            HtmlTextWriter html5OutputWriter = new HtmlTextWriter(new StringWriter(sb, System.Globalization.CultureInfo.InvariantCulture));
-            SPHttpUtility.UrlKeyValueEncode(keyOrValueToEncode, html5OutputWriter);
+            HtmlTextWriter htmlWriter = new HtmlTextWriter(new StringWriter(sb, System.Globalization.CultureInfo.InvariantCulture));
+            SPHttpUtility.UrlKeyValueEncode(keyOrValueToEncode, htmlWriter);
             return sb.ToString();
         }
 
@@ -520,8 +513,8 @@ namespace BraleTo.SharePoint.PeopleDirectory.Common
         #region List
         internal static bool IsListExists(string listName)
         {
-            SPWeb wp = Microsoft.SharePoint.WebControls.SPControl.GetContextWeb(HttpContext.Current);
-            string siteUrl = wp.Url;
+            SPWeb contextWeb = Microsoft.SharePoint.WebControls.SPControl.GetContextWeb(HttpContext.Current);
+            string siteUrl = contextWeb.Url;
             using (SPSite siteCollection = new SPSite(siteUrl))
             {
                 using (SPWeb web = siteCollection.OpenWeb())
@@ -584,17 +577,17 @@ namespace BraleTo.SharePoint.PeopleDirectory.Common
 
         internal static SPList GetSPListFromUrl(string strUrl)
         {
-            SPList param = null;
+            SPList list = null;
             using (SPSite siteCollection = new SPSite(strUrl))
             {
                 using (SPWeb web = siteCollection.OpenWeb())
                 {
                     try
                     {
-                        param = web.GetList(strUrl);
+                        list = web.GetList(strUrl);
                     }
                     catch (Exception ex) { ex.ToString(); }
-                    return param;
+                    return list;
                 }
             }
         }

@@ -27,8 +27,7 @@ namespace BraleTo.SharePoint.PeopleDirectory.Controls {
         {
             get
             {
-                string imageFileName = "~/_layouts/images/checknames.gif";
-                return imageFileName;
+                return "~/_layouts/images/checknames.gif";
             }
         }
 

@@ -81,8 +81,6 @@ namespace BraleTo.SharePoint.PeopleDirectory.Controls {
         /// <param name="search">Serch string</param>
         /// <returns>Data Table storing search ersult in a table</returns>
         private DataTable GetPeople(string search) {
-            //Read the URL of the current site
-            string url = SPContext.Current.Site.Url;
             //Call method to get the matched results
             string searchResult = string.Empty;
             return PeopleManager.GetMatchingPeople(search, out searchResult);

@@ -412,14 +412,13 @@ namespace BraleTo.SharePoint.PeopleDirectory.Data
             DataTable tbl = new DataTable();
             foreach (T item in items)
             {
-                object value = item;
                 if (tbl.Columns.Count == 0)
                 {
                     tbl.Columns.Add(columnName, typeof(string));
                 }
 
                 var row = tbl.NewRow();
-                row[columnName] = value.ToString();
+                row[columnName] = item.ToString();
                 tbl.Rows.Add(row);
             }
 
@@ -436,8 +435,7 @@ namespace BraleTo.SharePoint.PeopleDirectory.Data
         /// </returns>
         private XDocument LoadDefaultDataFile()
         {
-            XDocument xdoc = XDocument.Load(this._sourceXmlFilePath);
-            return xdoc;
+            return XDocument.Load(this._sourceXmlFilePath);
         }
 
         /// <summary>

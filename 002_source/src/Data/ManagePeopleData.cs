@@ -181,23 +181,23 @@ namespace BraleTo.SharePoint.PeopleDirectory.Data
             {
                 if (dtSearchedPeople.Rows.Count > 0 && dtSearchedPeople.Columns.Contains(Constants.PropertyNameAccountName))
                 {
-                    bool flag = true;
+                    bool isNotHidden = true;
                     for (int searchedIndex = 0; searchedIndex < dtSearchedPeople.Rows.Count; searchedIndex++)
                     {
                         for (int managedIndex = 0; managedIndex < dtManagedPeople.Rows.Count; managedIndex++)
                         {
                             if (dtManagedPeople.Rows[managedIndex][Constants.PropertyNameAccountName].Equals(dtSearchedPeople.Rows[searchedIndex][Constants.PropertyNameAccountName]))
                             {
-                                flag = false;
+                                isNotHidden = false;
                             }
                         }
-                        if (flag)
+                        if (isNotHidden)
                         {
                             DataRow newRow = pickerTable.Rows.Add();
                             newRow[Constants.PropertyNameAccountName] = dtSearchedPeople.Rows[searchedIndex][Constants.PropertyNameAccountName];
                             newRow[Constants.PropertyNameUserName] = dtSearchedPeople.Rows[searchedIndex][Constants.PropertyNameUserName];
                         }
-                        flag = true;
+                        isNotHidden = true;
                     }
                 }
             }
@@ -217,13 +217,11 @@ namespace BraleTo.SharePoint.PeopleDirectory.Data
             SPWeb objWeb = SPContext.Current.Web;
             SPList objSPList = objWeb.Lists[Constants.ManagePeopleListName];
 
-            SPListItemCollection objSPListItem;
             SPView objView = objSPList.DefaultView;
             SPQuery objQuery = new SPQuery(objView);
             objQuery.Query = string.Format("<Where><Eq><FieldRef Name='{0}'/><Value Type='Number'>" + dataSource + "</Value></Eq></Where>", "DataSource");
             objQuery.ViewFields = string.Format("<FieldRef Name='{0}'/>", "AccountDisplayName");
-            objSPListItem = objSPList.GetItems(objQuery);
-            return objSPListItem;
+            return objSPList.GetItems(objQuery);
         }
 
 

@@ -15,8 +15,8 @@ namespace BraleTo.SharePoint.PeopleDirectory.Data
 
         internal static bool CreateList()
         {
-            SPWeb wp = SPControl.GetContextWeb(HttpContext.Current);
-            string siteUrl = wp.Url;
+            SPWeb contextWeb = SPControl.GetContextWeb(HttpContext.Current);
+            string siteUrl = contextWeb.Url;
             using (SPSite siteCollection = new SPSite(siteUrl))
             {
                 using (SPWeb web = siteCollection.OpenWeb())
@@ -31,7 +31,6 @@ namespace BraleTo.SharePoint.PeopleDirectory.Data
                         list.Update();
 
                         web.Update();
-                        SPContext spContext = SPContext.GetContext(web);
                         web.AllowUnsafeUpdates = false;
                         return true;
                     }

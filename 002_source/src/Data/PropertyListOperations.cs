@@ -19,8 +19,7 @@ namespace BraleTo.SharePoint.PeopleDirectory.Data
             // the context's root web: the returned items are read after this returns, so their web stays open
             SPWeb objWeb = SPContext.Current.Site.RootWeb;
             SPList propertyList = objWeb.Lists[listName];
-            SPListItemCollection items = propertyList.Items;
-            return items;
+            return propertyList.Items;
         }
 
         /// <summary>

@@ -160,7 +160,7 @@ namespace BraleTo.SharePoint.PeopleDirectory.Data
                         {
                             if (key != Constants.ListColumnNameId)
                             {
-                                string value = (listItemElements[key] == null) ? string.Empty : listItemElements[key].ToString();
+                                string value = (listItemElements[key] == null) ? string.Empty : listItemElements[key];
                                 newItem[key] = value;
                             }
                         }

@@ -49,7 +49,7 @@ namespace BraleTo.SharePoint.PeopleDirectory.Pages
         {
             get
             {
-                if (Request.QueryString[Constants.QsSourcePage] != null && Request.QueryString[Constants.QsSourcePage] != null)
+                if (Request.QueryString[Constants.QsSourcePage] != null)
                 {
                     return Request.QueryString[Constants.QsSourcePage];
                 }

@@ -129,11 +129,7 @@ namespace BraleTo.SharePoint.PeopleDirectory.WebParts
                 }
 
                 // Filter Fields
-                SearchFilters s1 = new SearchFilters();
-
                 ListItem li = new ListItem(DEFAULT_FILTER, DEFAULT_FILTER);
-                ListItem li1 = new ListItem(DEFAULT_FILTER, DEFAULT_FILTER);
-                ListItem li2 = new ListItem(DEFAULT_FILTER, DEFAULT_FILTER);
 
                 filters = _searchView.FilterFields;
 
@@ -442,7 +438,7 @@ namespace BraleTo.SharePoint.PeopleDirectory.WebParts
                 //Parse and Get Info
                 processor.ParsePredicatesAndFreeText();
 
-                Dictionary<string, string> parsedFilterValuePairs = processor.ParsedFilterValueParis;
+                Dictionary<string, string> parsedFilterValuePairs = processor.ParsedFilterValuePairs;
 
                 if (parsedFilterValuePairs != null && parsedFilterValuePairs.Count > 0)
                 {
@@ -551,17 +547,17 @@ namespace BraleTo.SharePoint.PeopleDirectory.WebParts
                 Dictionary<string, string> queryStrings = new Dictionary<string, string>();
                 queryStrings.Add(Constants.QsViewId, _searchView.Id.ToString(CultureInfo.InvariantCulture));
 
-                Dictionary<string, string> fitlerValues = GetFilterValuePairs();
+                Dictionary<string, string> filterValues = GetFilterValuePairs();
 
                 if (e.CommandArgument.ToString() != DEFAULT_FILTER)
                 {
-                    if (fitlerValues.ContainsKey(Constants.PropertyNameLastName))
-                        fitlerValues.Remove(Constants.PropertyNameLastName);
+                    if (filterValues.ContainsKey(Constants.PropertyNameLastName))
+                        filterValues.Remove(Constants.PropertyNameLastName);
 
-                    fitlerValues.Add(Constants.PropertyNameLastName, WildCardAppendtoFreeText(e.CommandArgument.ToString()));
+                    filterValues.Add(Constants.PropertyNameLastName, WildCardAppendtoFreeText(e.CommandArgument.ToString()));
                 }
 
-                string queryString = processor.GetSearchQueryString(fitlerValues, qs, queryStrings);
+                string queryString = processor.GetSearchQueryString(filterValues, qs, queryStrings);
 
                 string strRedirecturl = HttpContext.Current.Request.Url.Scheme + "://" + HttpContext.Current.Request.Url.Authority + HttpContext.Current.Request.Url.LocalPath + "?" + queryString;
 
@@ -589,17 +585,17 @@ namespace BraleTo.SharePoint.PeopleDirectory.WebParts
                 Dictionary<string, string> queryStrings = new Dictionary<string, string>();
                 queryStrings.Add(Constants.QsViewId, _searchView.Id.ToString(CultureInfo.InvariantCulture));
 
-                Dictionary<string, string> fitlerValues = GetFilterValuePairs();
+                Dictionary<string, string> filterValues = GetFilterValuePairs();
 
                 if (e.CommandArgument.ToString() != DEFAULT_FILTER)
                 {
-                    if (fitlerValues.ContainsKey(Constants.PropertyNameFirstName))
-                        fitlerValues.Remove(Constants.PropertyNameFirstName);
+                    if (filterValues.ContainsKey(Constants.PropertyNameFirstName))
+                        filterValues.Remove(Constants.PropertyNameFirstName);
 
-                    fitlerValues.Add(Constants.PropertyNameFirstName, WildCardAppendtoFreeText(e.CommandArgument.ToString()));
+                    filterValues.Add(Constants.PropertyNameFirstName, WildCardAppendtoFreeText(e.CommandArgument.ToString()));
                 }
 
-                string queryString = processor.GetSearchQueryString(fitlerValues, qs, queryStrings);
+                string queryString = processor.GetSearchQueryString(filterValues, qs, queryStrings);
 
                 string strRedirecturl = HttpContext.Current.Request.Url.Scheme + "://" + HttpContext.Current.Request.Url.Authority + HttpContext.Current.Request.Url.LocalPath + "?" + queryString;
 
@@ -625,9 +621,9 @@ namespace BraleTo.SharePoint.PeopleDirectory.WebParts
                 Dictionary<string, string> queryStrings = new Dictionary<string, string>();
                 queryStrings.Add(Constants.QsViewId, _searchView.Id.ToString(CultureInfo.InvariantCulture));
 
-                Dictionary<string, string> fitlerValues = GetFilterValuePairs();
+                Dictionary<string, string> filterValues = GetFilterValuePairs();
 
-                string queryString = processor.GetSearchQueryString(fitlerValues, qs, queryStrings);
+                string queryString = processor.GetSearchQueryString(filterValues, qs, queryStrings);
 
                 string strRedirecturl = HttpContext.Current.Request.Url.Scheme + "://" + HttpContext.Current.Request.Url.Authority + HttpContext.Current.Request.Url.LocalPath + "?" + queryString;
 

@@ -292,18 +292,18 @@ namespace BraleTo.SharePoint.PeopleDirectory.WebParts
                             if (this._receiver.TotalRecordCount > this._currentView.PageSize)
                             {
                                 this._currentPageNo = this._searchInfo.StartRecord / this._searchInfo.PageSize + 1;
-                                this._totalPages = (int)Math.Ceiling((double)this._receiver.TotalRecordCount / (double)this._searchInfo.PageSize);
+                                this._totalPages = (int)Math.Ceiling((double)this._receiver.TotalRecordCount / this._searchInfo.PageSize);
 
                                 if (this._currentView.DataSource == Common.UserDataSource.UserProfile)
                                 {
                                     this._hlPrev = new HyperLink();
-                                    this._hlPrev.Visible = (this._currentPageNo > 1 ? true : false);
+                                    this._hlPrev.Visible = this._currentPageNo > 1;
                                     this._hlPrev.Text = this._previousLinkName;
                                     this._hlPrev.NavigateUrl = this._currentPageNo < 1 ? string.Empty : AppendCurrentPageinfoToUrl(this.Page.Request.QueryString, (this._searchInfo.StartRecord - this._searchInfo.PageSize <= 0 ? 1 : this._searchInfo.StartRecord - this._searchInfo.PageSize));
                                     this.Controls.Add(this._hlPrev);
 
                                     this._hlNext = new HyperLink();
-                                    this._hlNext.Visible = (this._currentPageNo >= this._totalPages ? false : true);
+                                    this._hlNext.Visible = this._currentPageNo < this._totalPages;
                                     this._hlNext.Text = this._nextLinkName;
                                     this._hlNext.NavigateUrl = this._currentPageNo > this._totalPages ? string.Empty : AppendCurrentPageinfoToUrl(this.Page.Request.QueryString, this._searchInfo.StartRecord + this._searchInfo.PageSize > this._receiver.TotalRecordCount ? this._receiver.TotalRecordCount - ((this._totalPages * this._searchInfo.PageSize) + 1) : this._searchInfo.StartRecord + this._searchInfo.PageSize);
                                     this.Controls.Add(this._hlNext);
@@ -469,12 +469,12 @@ namespace BraleTo.SharePoint.PeopleDirectory.WebParts
 
                                 if (this._currentView.ShowMySiteImage)
                                 {
-                                    TemplateField templateFieldPictureColumnTemplate2 = new TemplateField();
-                                    templateFieldPictureColumnTemplate2.ItemTemplate = new CustomGridViewTemplate(Common.Constants.PropertyDisplayNamePicture, "Image", this._currentView.ImageDimension, this._currentView.ImageDimension);
+                                    TemplateField templateFieldPictureColumnTemplate = new TemplateField();
+                                    templateFieldPictureColumnTemplate.ItemTemplate = new CustomGridViewTemplate(Common.Constants.PropertyDisplayNamePicture, "Image", this._currentView.ImageDimension, this._currentView.ImageDimension);
 
-                                    templateFieldPictureColumnTemplate2.HeaderText = Common.Constants.PropertyDisplayNamePicture;
-                                    templateFieldPictureColumnTemplate2.HeaderStyle.HorizontalAlign = HorizontalAlign.Left;
-                                    this._searchResultsList.Columns.Add(templateFieldPictureColumnTemplate2);
+                                    templateFieldPictureColumnTemplate.HeaderText = Common.Constants.PropertyDisplayNamePicture;
+                                    templateFieldPictureColumnTemplate.HeaderStyle.HorizontalAlign = HorizontalAlign.Left;
+                                    this._searchResultsList.Columns.Add(templateFieldPictureColumnTemplate);
                                     this._workEmailColumnID++;
                                 }
 
@@ -493,13 +493,13 @@ namespace BraleTo.SharePoint.PeopleDirectory.WebParts
                                 this._searchResultsList.Columns.Add(templateFieldColumnTemplate);
                                 this._workEmailColumnID++;
 
-                                StringBuilder fitlerFields = new StringBuilder();
-                                fitlerFields.Append(Common.Constants.PropertyNamePreferredName).Append(",");
+                                StringBuilder filterFields = new StringBuilder();
+                                filterFields.Append(Common.Constants.PropertyNamePreferredName).Append(",");
                                 foreach (Field field in displayFields)
                                 {
                                     if (string.Compare(field.Name, Common.Constants.PropertyNamePreferredName, StringComparison.OrdinalIgnoreCase) != 0 && string.Compare(field.Name, Common.Constants.PropertyNameUrl, StringComparison.OrdinalIgnoreCase) != 0)
                                     {
-                                        fitlerFields.Append(field.Name).Append(",");
+                                        filterFields.Append(field.Name).Append(",");
                                         BoundField boundField = new BoundField();
                                         boundField.DataField = field.Name;
                                         if (!field.IsMultivalued && !Common.Constants.DefaultSortExcludeFields.Contains(field.Name))
@@ -523,9 +523,9 @@ namespace BraleTo.SharePoint.PeopleDirectory.WebParts
 
                                     }
                                 }
-                                fitlerFields.Remove(fitlerFields.Length - 1, 1);
+                                filterFields.Remove(filterFields.Length - 1, 1);
                                 //The list of fields that we wants to display in FilterDropDown.
-                                this._searchResultsList.FilterDataFields = fitlerFields.ToString();
+                                this._searchResultsList.FilterDataFields = filterFields.ToString();
 
                                 //custom event created to handle the selection of filter values.
                                 this._searchResultsList.FilteredDataSourcePropertyName = "FilterExpression";
