@@ -88,9 +88,9 @@ namespace PeopleDirectory.Tests
             Assert.Null(List(Constants.ViewListName));
 
             Assert.Equal("ok", Farm.Run(Page, Administrator, EnsureAll));
-            Assert.Equal(new[] { Constants.DeraultViewName }, Values(Constants.ViewListName, Constants.ListColumnNameViewName));
+            Assert.Equal(new[] { Constants.DefaultViewName }, Values(Constants.ViewListName, Constants.ListColumnNameViewName));
             Assert.Equal(new[] { "True" }, Values(Constants.ViewListName, Constants.ListColumnNameIsDefaultView));
-            Assert.Equal(DefaultProperties, Values(Constants.ManagePropertiesListName, Constants.ManagePropertiesListCoulmn_PropertyName));
+            Assert.Equal(DefaultProperties, Values(Constants.ManagePropertiesListName, Constants.ManagePropertiesListColumn_PropertyName));
             Assert.Equal("Lists/CCManageProperties", (string)List(Constants.ManagePropertiesListName).Attribute("url"));
             Assert.Contains(List(Constants.ManagePeopleListName).Elements("Field"), f => (string)f.Attribute("name") == Constants.ManagePeopleAccountColName);
             Assert.Contains(List(Constants.UserInfoListName).Elements("Field"), f => (string)f.Attribute("name") == Constants.PropertyNamePreferredNameListData);
@@ -108,14 +108,14 @@ namespace PeopleDirectory.Tests
             }
 
             Assert.Equal("ok", Farm.Run(Page, Administrator, () => { FieldCollection.EnsureList(); return "ok"; }));
-            Assert.Equal(10, Values(Constants.ManagePropertiesListName, Constants.ManagePropertiesListCoulmn_PropertyName).Length);
+            Assert.Equal(10, Values(Constants.ManagePropertiesListName, Constants.ManagePropertiesListColumn_PropertyName).Length);
         }
 
         [Fact]
         public void DefaultDataAlreadyInTheListIsNotAddedAgain()
         {
             Assert.Equal("ok", Farm.Run(Page, Administrator, () => { FieldCollection.DeleteProperties(new List<string> { "Department" }); return "ok"; }));
-            Assert.DoesNotContain("Department", Values(Constants.ManagePropertiesListName, Constants.ManagePropertiesListCoulmn_PropertyName));
+            Assert.DoesNotContain("Department", Values(Constants.ManagePropertiesListName, Constants.ManagePropertiesListColumn_PropertyName));
             using (SPSite site = new SPSite("http://localhost/"))
             {
                 ListDataManager manager = new ListDataManager(
@@ -124,11 +124,11 @@ namespace PeopleDirectory.Tests
                     Constants.ManagePropertiesListName,
                     Constants.ManagePropertiesListDefaultDataSourceID);
                 manager.CheckDuplicates = true;
-                manager.PrimaryKeyColumnName = Constants.ManagePropertiesListCoulmn_PropertyName;
-                manager.AddDeraultValues();
+                manager.PrimaryKeyColumnName = Constants.ManagePropertiesListColumn_PropertyName;
+                manager.AddDefaultValues();
             }
 
-            string[] names = Values(Constants.ManagePropertiesListName, Constants.ManagePropertiesListCoulmn_PropertyName);
+            string[] names = Values(Constants.ManagePropertiesListName, Constants.ManagePropertiesListColumn_PropertyName);
             Assert.Equal(names.Distinct().Count(), names.Length);
             Assert.Empty(DefaultProperties.Except(names));
         }

@@ -198,7 +198,7 @@ namespace PeopleDirectory.Tests
             SearchProcessor processor = new SearchProcessor(Parse(HttpContext.Current.Request.QueryString, out view));
             processor.Search();
             string result = processor.TotalRecordCount + ":" + Join(processor.SearchResult, "PreferredName");
-            return view.DataSource == UserDataSource.SharePointList && processor.IsEodOfList ? result + ":end" : result;
+            return view.DataSource == UserDataSource.SharePointList && processor.IsEndOfList ? result + ":end" : result;
         }
 
         /// <summary>The results web part's card view.</summary>

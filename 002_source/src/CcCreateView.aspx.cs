@@ -391,7 +391,7 @@ namespace BraleTo.SharePoint.PeopleDirectory
                     viewName = viewItem.Name;
                     if (viewName.IndexOf(Constants.ReplacingChar, StringComparison.Ordinal) != -1)
                     {
-                        viewName = viewName.Replace(Constants.ReplacingChar, Constants.InvaildChar);
+                        viewName = viewName.Replace(Constants.ReplacingChar, Constants.InvalidChar);
                     }
                     txtViewName.Text = viewName;
                     if (ViewState["ViewName"] != null)
@@ -786,9 +786,9 @@ namespace BraleTo.SharePoint.PeopleDirectory
                 //Writing ViewID
                 searchViewItem.Add(Constants.ListColumnNameId, queryStringViewId);
                 viewName = txtViewName.Text.Trim();
-                if (viewName.IndexOf(Constants.InvaildChar, StringComparison.Ordinal) != -1)
+                if (viewName.IndexOf(Constants.InvalidChar, StringComparison.Ordinal) != -1)
                 {
-                    viewName = viewName.Replace(Constants.InvaildChar, Constants.ReplacingChar);
+                    viewName = viewName.Replace(Constants.InvalidChar, Constants.ReplacingChar);
                 }
                 searchViewItem.Add(Constants.ListColumnNameViewName, viewName);
 
@@ -960,9 +960,9 @@ namespace BraleTo.SharePoint.PeopleDirectory
             try
             {
                 string viewName = txtViewName.Text.Trim();
-                if (viewName.IndexOf(Constants.InvaildChar, StringComparison.Ordinal) != -1)
+                if (viewName.IndexOf(Constants.InvalidChar, StringComparison.Ordinal) != -1)
                 {
-                    viewName = viewName.Replace(Constants.InvaildChar, Constants.ReplacingChar);
+                    viewName = viewName.Replace(Constants.InvalidChar, Constants.ReplacingChar);
                 }
                 return SearchView.CheckForDuplicateViewName(viewName);
             }
@@ -1179,7 +1179,7 @@ namespace BraleTo.SharePoint.PeopleDirectory
                 {
                     string selectedDisplayField = field.Name;
                     string selectedDisplayFieldDisplayName = string.Empty;
-                    int intListItemIndex = Utilities.GetListItemIndexByValueIvariant(listBoxDisplaySource, selectedDisplayField, out selectedDisplayFieldDisplayName);
+                    int intListItemIndex = Utilities.GetListItemIndexByValueInvariant(listBoxDisplaySource, selectedDisplayField, out selectedDisplayFieldDisplayName);
 
                     if (intListItemIndex > -1)
                     {
@@ -1233,7 +1233,7 @@ namespace BraleTo.SharePoint.PeopleDirectory
                 {
                     string selectedFilterField = field.Name.ToLowerInvariant();
                     string selectedFilterFieldValue = String.Empty;
-                    int intListItemIndex = Utilities.GetListItemIndexByValueIvariant(listBoxFilterSource, selectedFilterField, out selectedFilterFieldValue);
+                    int intListItemIndex = Utilities.GetListItemIndexByValueInvariant(listBoxFilterSource, selectedFilterField, out selectedFilterFieldValue);
                     if (intListItemIndex > -1)
                     {
                         listBoxFilterSource.Items.RemoveAt(intListItemIndex);

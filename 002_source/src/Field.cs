@@ -117,24 +117,24 @@ namespace BraleTo.SharePoint.PeopleDirectory
         private void Parse(SPListItem propertyItem)
         {
             //read property name
-            string propertyName = propertyItem[Constants.ManagePropertiesListCoulmn_PropertyName] == null
+            string propertyName = propertyItem[Constants.ManagePropertiesListColumn_PropertyName] == null
                                       ? null
-                                      : propertyItem[Constants.ManagePropertiesListCoulmn_PropertyName].ToString();
+                                      : propertyItem[Constants.ManagePropertiesListColumn_PropertyName].ToString();
             if (!String.IsNullOrEmpty(propertyName))
             {
                 this._name = propertyName;
             }
 
             //read property display name.
-            string displayName = propertyItem[Constants.ManagePropertiesListCoulmn_DisplayName] == null
+            string displayName = propertyItem[Constants.ManagePropertiesListColumn_DisplayName] == null
                                      ? null
-                                     : propertyItem[Constants.ManagePropertiesListCoulmn_DisplayName].ToString();
+                                     : propertyItem[Constants.ManagePropertiesListColumn_DisplayName].ToString();
             this._displayName = String.IsNullOrEmpty(displayName) ? this._name : displayName;
 
             //read is multivalued.
-            string multivalued = propertyItem[Constants.ManagePropertiesListCoulmn_IsMultiValued] == null
+            string multivalued = propertyItem[Constants.ManagePropertiesListColumn_IsMultiValued] == null
                                      ? null
-                                     : propertyItem[Constants.ManagePropertiesListCoulmn_IsMultiValued].ToString();
+                                     : propertyItem[Constants.ManagePropertiesListColumn_IsMultiValued].ToString();
             bool isMultivalued = Utilities.ConvertStringToBool(multivalued);
             this._isMultivalued = isMultivalued;
         }

@@ -107,8 +107,8 @@ namespace BraleTo.SharePoint.PeopleDirectory
                         // look for it
                         foreach (SPListItem listItem in collection)
                         {
-                            string propName = listItem[Constants.ManagePropertiesListCoulmn_PropertyName] == null ?
-                                null : listItem[Constants.ManagePropertiesListCoulmn_PropertyName].ToString();
+                            string propName = listItem[Constants.ManagePropertiesListColumn_PropertyName] == null ?
+                                null : listItem[Constants.ManagePropertiesListColumn_PropertyName].ToString();
 
                             // check 
                             if (!string.IsNullOrEmpty(propName) &&
@@ -149,7 +149,7 @@ namespace BraleTo.SharePoint.PeopleDirectory
             foreach (SPListItem listItem in collection)
             {
                 // get managed property
-                string managedPropertyName = listItem[Constants.ManagePropertiesListCoulmn_PropertyName] == null ? null : listItem[Constants.ManagePropertiesListCoulmn_PropertyName].ToString();
+                string managedPropertyName = listItem[Constants.ManagePropertiesListColumn_PropertyName] == null ? null : listItem[Constants.ManagePropertiesListColumn_PropertyName].ToString();
 
 
                 // check 
@@ -264,10 +264,10 @@ namespace BraleTo.SharePoint.PeopleDirectory
             dataManager.CheckDuplicates = true;
 
             // check for duplicate by
-            dataManager.PrimaryKeyColumnName = Constants.ManagePropertiesListCoulmn_PropertyName;
+            dataManager.PrimaryKeyColumnName = Constants.ManagePropertiesListColumn_PropertyName;
             dataManager.PrimaryKeyColumnType = "Text";
 
-            dataManager.AddDeraultValues();
+            dataManager.AddDefaultValues();
 
         }
 

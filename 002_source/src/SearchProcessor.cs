@@ -34,7 +34,7 @@ namespace BraleTo.SharePoint.PeopleDirectory
         private int _elapsedTime;
         private bool _ignoreSorting;
         private int _itemsInCurrentSearch;
-        private bool _isEodOfList;
+        private bool _isEndOfList;
         private List<string> _multiValuedColumns = new List<string>();
 
         /// <summary>
@@ -73,10 +73,10 @@ namespace BraleTo.SharePoint.PeopleDirectory
         /// <summary>
         /// Gets or sets a value indicating whether the end of list is reached.
         /// </summary>
-        public bool IsEodOfList
+        public bool IsEndOfList
         {
-            get { return _isEodOfList; }
-            set { _isEodOfList = value; }
+            get { return _isEndOfList; }
+            set { _isEndOfList = value; }
         }
 
         /// <summary>
@@ -168,7 +168,7 @@ namespace BraleTo.SharePoint.PeopleDirectory
 
                     if (results.ListItemCollectionPosition == null)
                     {
-                        _isEodOfList = true;
+                        _isEndOfList = true;
                     }
                 }
             }
@@ -410,7 +410,7 @@ namespace BraleTo.SharePoint.PeopleDirectory
 
                     if (results.ListItemCollectionPosition == null)
                     {
-                        _isEodOfList = true;
+                        _isEndOfList = true;
                     }
 
                     using (XmlTextWriter xmlWriter = new XmlTextWriter(resultWriter))
@@ -490,7 +490,7 @@ namespace BraleTo.SharePoint.PeopleDirectory
         public void Search(bool isSearchAll)
         {
             int startRow = 0;
-            bool bIsEOFReaced = false;
+            bool bIsEOFReached = false;
          
             this.ComposeFullTextQuery(string.Empty);       
 
@@ -511,7 +511,7 @@ namespace BraleTo.SharePoint.PeopleDirectory
                         query.TrimDuplicates = true;
                         query.ResultTypes = ResultType.RelevantResults; 
 
-                        while (!bIsEOFReaced)
+                        while (!bIsEOFReached)
                         {
                             query.StartRow = startRow;
                             query.RowLimit = Constants.SearchRowLimit;
@@ -541,7 +541,7 @@ namespace BraleTo.SharePoint.PeopleDirectory
                                         ChangeMultiValuedColumnsToString(_searchResult);                                      
                                         _totalRecordCount = resultTable.TotalRows;
                                         startRow = startRow + Constants.SearchRowLimit;
-                                        bIsEOFReaced = true;
+                                        bIsEOFReached = true;
                                     }
                                     else
                                     {
@@ -560,7 +560,7 @@ namespace BraleTo.SharePoint.PeopleDirectory
                                 }
                             }
 
-                            bIsEOFReaced = true;
+                            bIsEOFReached = true;
                         }
                     }
                 }

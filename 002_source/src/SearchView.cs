@@ -299,7 +299,7 @@ namespace BraleTo.SharePoint.PeopleDirectory
                         SPListItemCollection lstColListItems;
 
                             query = new SPQuery();
-                            query.Query = GetQueryForDuplicteViewName(StrViewName);
+                            query.Query = GetQueryForDuplicateViewName(StrViewName);
                             lstColListItems = subWeb.Lists[Constants.ViewListName].GetItems(query);
                             if (lstColListItems != null && lstColListItems.Count > 0)
                             {
@@ -482,7 +482,7 @@ namespace BraleTo.SharePoint.PeopleDirectory
             return fields;
         }
 
-        private static string GetQueryForDuplicteViewName(string StrViewName)
+        private static string GetQueryForDuplicateViewName(string StrViewName)
         {
             StringBuilder queryAppend = new StringBuilder();
             queryAppend.Append("<Where><Eq>")

@@ -194,7 +194,7 @@ namespace BraleTo.SharePoint.PeopleDirectory.Common
         /// <summary>
         /// The name of the default view created with the view list.
         /// </summary>
-        internal const string DeraultViewName = "Default View";
+        internal const string DefaultViewName = "Default View";
 
         /// <summary>
         /// Separates the display fields stored in a view.
@@ -219,10 +219,10 @@ namespace BraleTo.SharePoint.PeopleDirectory.Common
         /// <summary>
         /// The character a view name may not hold.
         /// </summary>
-        internal const string InvaildChar = "'";
+        internal const string InvalidChar = "'";
 
         /// <summary>
-        /// The character stored in place of <see cref="InvaildChar"/>.
+        /// The character stored in place of <see cref="InvalidChar"/>.
         /// </summary>
         internal const string ReplacingChar = "\u2019";
 
@@ -396,22 +396,22 @@ namespace BraleTo.SharePoint.PeopleDirectory.Common
         /// <summary>
         /// Properties list column: property name.
         /// </summary>
-        internal const string ManagePropertiesListCoulmn_PropertyName = "PropertyName";
+        internal const string ManagePropertiesListColumn_PropertyName = "PropertyName";
 
         /// <summary>
         /// Properties list column: display name.
         /// </summary>
-        internal const string ManagePropertiesListCoulmn_DisplayName = "DisplayName";
+        internal const string ManagePropertiesListColumn_DisplayName = "DisplayName";
 
         /// <summary>
         /// Properties list column: whether the property is multivalued.
         /// </summary>
-        internal const string ManagePropertiesListCoulmn_IsMultiValued = "IsMultiValued";
+        internal const string ManagePropertiesListColumn_IsMultiValued = "IsMultiValued";
 
         /// <summary>
         /// Properties list column: whether the property can be deleted.
         /// </summary>
-        internal const string ManagePropertiesListCoulmn_CanBeDeleted = "CanBeDeleted";
+        internal const string ManagePropertiesListColumn_CanBeDeleted = "CanBeDeleted";
 
         #endregion
 

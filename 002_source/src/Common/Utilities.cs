@@ -280,7 +280,7 @@ namespace BraleTo.SharePoint.PeopleDirectory.Common
         #endregion
 
         #region DropList
-        public static int GetListItemIndexByValueIvariant(DropDownList list, string value)
+        public static int GetListItemIndexByValueInvariant(DropDownList list, string value)
         {
             var tempValue = value.ToLowerInvariant();
             if (list != null && list.Items != null && list.Items.Count > 0)
@@ -301,7 +301,7 @@ namespace BraleTo.SharePoint.PeopleDirectory.Common
         #endregion
 
         #region ListBox
-        internal static int GetListItemIndexByValueIvariant(ListBox list, string value)
+        internal static int GetListItemIndexByValueInvariant(ListBox list, string value)
         {
             var tempValue = value.ToLowerInvariant();
             if (list != null && list.Items != null && list.Items.Count > 0)
@@ -544,7 +544,7 @@ namespace BraleTo.SharePoint.PeopleDirectory.Common
         }
 
 
-        internal static SPListTemplate GetListTemplte(SPWeb web, string templateName)
+        internal static SPListTemplate GetListTemplate(SPWeb web, string templateName)
         {
             if (web != null)
             {
@@ -592,7 +592,7 @@ namespace BraleTo.SharePoint.PeopleDirectory.Common
             }
         }
 
-        internal static int GetListItemIndexByValueIvariant(ListBox list, string value, out string name)
+        internal static int GetListItemIndexByValueInvariant(ListBox list, string value, out string name)
         {
             var tempValue = value.ToLowerInvariant();
             if (list != null && list.Items != null && list.Items.Count > 0)

@@ -164,7 +164,7 @@ namespace BraleTo.SharePoint.PeopleDirectory.Data
         /// <summary>
         /// Populate default values in the specified list
         /// </summary>
-        public void AddDeraultValues()
+        public void AddDefaultValues()
         {
             XDocument xdoc = this.LoadDefaultDataFile();
 

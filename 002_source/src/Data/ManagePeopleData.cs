@@ -131,7 +131,7 @@ namespace BraleTo.SharePoint.PeopleDirectory.Data
                 using (SPWeb web = site.OpenWeb())
                 {
                     web.AllowUnsafeUpdates = true;
-                    SPListTemplate spTemplate = Utilities.GetListTemplte(web, Constants.ManagePeopleListTemplateName);
+                    SPListTemplate spTemplate = Utilities.GetListTemplate(web, Constants.ManagePeopleListTemplateName);
                     if (spTemplate != null)
                     {
                         Guid newListGUID = web.Lists.Add(Constants.ManagePeopleListName, string.Empty, spTemplate);

@@ -22,7 +22,7 @@ namespace BraleTo.SharePoint.PeopleDirectory.Data
                 using (SPWeb web = siteCollection.OpenWeb())
                 {
                     web.AllowUnsafeUpdates = true;
-                    SPListTemplate template = Common.Utilities.GetListTemplte(web, Common.Constants.UserInfoListTemplateName);
+                    SPListTemplate template = Common.Utilities.GetListTemplate(web, Common.Constants.UserInfoListTemplateName);
                     if (template != null)
                     {
                         Guid newList = web.Lists.Add(Common.Constants.UserInfoListName, "", template);

@@ -38,17 +38,17 @@ namespace BraleTo.SharePoint.PeopleDirectory.Data
             SPWeb web = site.RootWeb;
             SPList propertyList = web.Lists[listName];
             List<string> propertyNameContainer = new List<string>();
-            propertyNameContainer.Add(Constants.ManagePropertiesListCoulmn_PropertyName);
+            propertyNameContainer.Add(Constants.ManagePropertiesListColumn_PropertyName);
             SPQuery query = new SPQuery();
             query.Query = Utilities.GetQueryWithOrConditions(propertyNameContainer, propertyName);
             SPListItemCollection itemCollection = propertyList.GetItems(query);
             if (itemCollection == null || itemCollection.Count == 0)
             {
                 SPListItem newItem = propertyList.Items.Add();
-                newItem[Constants.ManagePropertiesListCoulmn_PropertyName] = propertyName;
-                newItem[Constants.ManagePropertiesListCoulmn_DisplayName] = displayName;
-                newItem[Constants.ManagePropertiesListCoulmn_IsMultiValued] = isMultiValued;
-                newItem[Constants.ManagePropertiesListCoulmn_CanBeDeleted] = canBeDeleted;
+                newItem[Constants.ManagePropertiesListColumn_PropertyName] = propertyName;
+                newItem[Constants.ManagePropertiesListColumn_DisplayName] = displayName;
+                newItem[Constants.ManagePropertiesListColumn_IsMultiValued] = isMultiValued;
+                newItem[Constants.ManagePropertiesListColumn_CanBeDeleted] = canBeDeleted;
                 newItem.Update();
                 result = newItem.ID;
             }
@@ -64,7 +64,7 @@ namespace BraleTo.SharePoint.PeopleDirectory.Data
         internal static void DeleteListItems(string listName, List<string> propertyNames)
         {
             SPQuery query = new SPQuery();
-            query.Query = Utilities.GetQueryWithOrConditions(Constants.ManagePropertiesListCoulmn_PropertyName, propertyNames);
+            query.Query = Utilities.GetQueryWithOrConditions(Constants.ManagePropertiesListColumn_PropertyName, propertyNames);
 
             if (propertyNames.Count > 0)
             {
@@ -86,7 +86,7 @@ namespace BraleTo.SharePoint.PeopleDirectory.Data
                                     break;
                                 }
 
-                                if (itemCollection[index][Constants.ManagePropertiesListCoulmn_CanBeDeleted].ToString().Equals("false", System.StringComparison.OrdinalIgnoreCase))
+                                if (itemCollection[index][Constants.ManagePropertiesListColumn_CanBeDeleted].ToString().Equals("false", System.StringComparison.OrdinalIgnoreCase))
                                 {
                                     index++;
                                 }

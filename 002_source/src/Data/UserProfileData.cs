@@ -181,8 +181,8 @@ namespace BraleTo.SharePoint.PeopleDirectory.Data
             Dictionary<string, string> propertyDictionary = new Dictionary<string, string>();
 
             SPSite defaultSite = SPControl.GetContextSite(HttpContext.Current);
-            ServerContext serverCntext = ServerContext.GetContext(defaultSite);
-            UserProfileManager userProfileManager = new UserProfileManager(serverCntext);
+            ServerContext serverContext = ServerContext.GetContext(defaultSite);
+            UserProfileManager userProfileManager = new UserProfileManager(serverContext);
 
             if (userProfileManager != null)
             {
@@ -209,8 +209,8 @@ namespace BraleTo.SharePoint.PeopleDirectory.Data
         internal static PropertyCollection GetAllProperties()
         {
             SPSite defaultSite = SPControl.GetContextSite(HttpContext.Current);
-            ServerContext serverCntext = ServerContext.GetContext(defaultSite);
-            UserProfileManager userProfileManager = new UserProfileManager(serverCntext);
+            ServerContext serverContext = ServerContext.GetContext(defaultSite);
+            UserProfileManager userProfileManager = new UserProfileManager(serverContext);
 
             if (userProfileManager != null)
             {

@@ -258,10 +258,10 @@ namespace BraleTo.SharePoint.PeopleDirectory.Data
         {
             Dictionary<string, string> listItemElements = new Dictionary<string, string>();
             listItemElements.Add(Constants.ListColumnNameId, string.Empty);
-            string viewName = Constants.DeraultViewName;
-            if (viewName.IndexOf(Constants.InvaildChar, StringComparison.Ordinal) != -1)
+            string viewName = Constants.DefaultViewName;
+            if (viewName.IndexOf(Constants.InvalidChar, StringComparison.Ordinal) != -1)
             {
-                viewName = viewName.Replace(Constants.InvaildChar, Constants.ReplacingChar);
+                viewName = viewName.Replace(Constants.InvalidChar, Constants.ReplacingChar);
             }
 
             listItemElements.Add(Constants.ListColumnNameViewName, viewName);
@@ -343,7 +343,7 @@ namespace BraleTo.SharePoint.PeopleDirectory.Data
                 using (SPWeb objSPWeb = objSPSite.OpenWeb())
                 {
                     objSPWeb.AllowUnsafeUpdates = true;
-                    SPListTemplate objLstTemplate = Utilities.GetListTemplte(objSPWeb, Constants.ViewListTemplateName);
+                    SPListTemplate objLstTemplate = Utilities.GetListTemplate(objSPWeb, Constants.ViewListTemplateName);
                     if (objLstTemplate != null)
                     {
                         Guid viewListId = objSPWeb.Lists.Add(Constants.ViewListName, Constants.ViewListTemplateDescription, objLstTemplate);

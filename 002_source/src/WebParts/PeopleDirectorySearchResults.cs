@@ -402,7 +402,7 @@ namespace BraleTo.SharePoint.PeopleDirectory.WebParts
                                         this.Controls.Add(this._hlPrev);
                                     }
 
-                                    if (!this._receiver.IsEodOfList)
+                                    if (!this._receiver.IsEndOfList)
                                     {
                                         this._hlNext = new HyperLink();
                                         this._hlNext.Visible = true;
