@@ -129,6 +129,7 @@ namespace TimerFeature
             catch (Exception ex)
             {
                 VelnoVo.LogException.WriteLog("Exception : " + ex.ToString(), "FeatureActivated");
+                throw;
             }
         }
         /// <summary>
@@ -162,6 +163,7 @@ namespace TimerFeature
             catch (Exception ex)
             {
                 VelnoVo.LogException.WriteLog("Exception : " + ex.ToString(), "FeatureDeactivating");
+                throw;
             }
         }
     }

@@ -159,6 +159,7 @@ namespace VelnoVo
                                         site.Features.Remove(GeneralConstants.SiteScopedFeatureId, true);
                                         site.Features.Remove(GeneralConstants.ManagePeopleListDefnFeatureId, true);
                                         site.Features.Remove(GeneralConstants.ManagePropertiesListDefinitionFeatureId, true);
+                                        site.Features.Remove(GeneralConstants.UserInfoListDefnFeatureId, true);
                                     }
                                     catch (Exception ex)
                                     {
