@@ -230,6 +230,8 @@ namespace BraleTo.SharePoint.PeopleDirectory
             }
             catch (Exception ex)
             {
+                lblExceptionHandlingText.Visible = true;
+                lblExceptionHandlingText.Text = ex.Message;
                 TraceProvider.WriteTrace(ex, GetType());
             }
         }
@@ -291,6 +293,7 @@ namespace BraleTo.SharePoint.PeopleDirectory
                     selectedFilters[i] = selectedFilters[i].Replace("!@#EscapeQM#@!", ";").ToLowerInvariant();
                 }
                 string selectedFilterFields = Constants.PropertyNameFirstName.ToLowerInvariant() + ";" + Constants.PropertyNameLastName.ToLowerInvariant();
+                FillFilterDestinationDdl();
                 for (int j = 0; (j < listBoxFilterSource.Items.Count) && (listBoxFilterSource.Items.Count > 0); j++)
                 {
                     ListItem item = listBoxFilterSource.Items[j];
@@ -328,7 +331,7 @@ namespace BraleTo.SharePoint.PeopleDirectory
                     {
                         listBoxDisplaySource.Items.Remove(item);
                         listBoxDisplayDestination.Items.Add(item);
-                        if (!displayFieldsExcludeSort.Contains(Constants.DelimiterDisplayFields + item.Value.ToLowerInvariant() + Constants.DelimiterDisplayFields))
+                        if (!displayFieldsExcludeSort.Contains(Constants.DelimiterDisplayFields + item.Value.ToLowerInvariant() + Constants.DelimiterDisplayFields) && sortDropDownList.Items.FindByValue(item.Value) == null)
                         {
                             sortDropDownList.Items.Add(item);
                         }
@@ -969,7 +972,7 @@ namespace BraleTo.SharePoint.PeopleDirectory
             catch (Exception ex)
             {
                 TraceProvider.WriteTrace(ex, GetType());
-                return false;
+                throw;
             }
         }
 
@@ -1000,7 +1003,7 @@ namespace BraleTo.SharePoint.PeopleDirectory
         {
             if (!string.IsNullOrEmpty(Request.QueryString["Source"]) && IsLocalRedirectUrl(Request.QueryString["Source"]))
             {
-                string queryString = viewId > -1 ? "?" + Constants.QsViewId + "=" + viewId : string.Empty;
+                string queryString = viewId > -1 ? (Request.QueryString["Source"].Contains("?") ? "&" : "?") + Constants.QsViewId + "=" + viewId : string.Empty;
                 Response.Redirect(Request.QueryString["Source"] + queryString);
             }
             else
@@ -1129,6 +1132,8 @@ namespace BraleTo.SharePoint.PeopleDirectory
             }
             catch (Exception ex)
             {
+                lblExceptionHandlingText.Visible = true;
+                lblExceptionHandlingText.Text = ex.Message;
                 TraceProvider.WriteTrace(ex, GetType());
             }
         }

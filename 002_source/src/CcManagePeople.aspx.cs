@@ -270,12 +270,12 @@ namespace BraleTo.SharePoint.PeopleDirectory
             string source = Request.QueryString["Source"];
             if (!string.IsNullOrEmpty(source) && IsLocalUrl(source))
             {
-                string urlViewId = viewId > -1 ? "?" + Common.Constants.QsViewId + "=" + viewId : string.Empty;
-                Response.Redirect(source + urlViewId);
+                string urlViewId = viewId > -1 ? (source.Contains("?") ? "&" : "?") + Common.Constants.QsViewId + "=" + viewId : string.Empty;
+                Response.Redirect(source + urlViewId, false);
             }
             else
             {
-                Response.Redirect(SPContext.Current.Web.Url);
+                Response.Redirect(SPContext.Current.Web.Url, false);
             }
         }
 
@@ -313,7 +313,10 @@ namespace BraleTo.SharePoint.PeopleDirectory
                 ShowHideControls();
                 BindGridToList();
             }
-            catch (Exception) { }
+            catch (Exception ex)
+            {
+                TraceProvider.WriteTrace(ex, GetType());
+            }
         }
 
         /// <summary>

@@ -704,7 +704,7 @@ namespace BraleTo.SharePoint.PeopleDirectory
                                 }
                                 else
                                 {
-                                    matchedValue = unparsedKeyword.Contains(" ") ? unparsedKeyword.Substring(posStart + 1, posEnd - 1 - posStart) : unparsedKeyword.Substring(posStart, posEnd - posStart + 1);
+                                    matchedValue = unparsedKeyword.Substring(posStart + 1, posEnd - 1 - posStart);
                                 }
                             }
                             else
@@ -724,7 +724,7 @@ namespace BraleTo.SharePoint.PeopleDirectory
                         if (!string.IsNullOrEmpty(matchedValue))
                         {
                             _parsedFilterValuePairs.Add(fld.Name, matchedValue);
-                            _freeText = System.Text.RegularExpressions.Regex.Replace(_freeText, System.Text.RegularExpressions.Regex.Escape(fld.Name + ":" + matchedValue), string.Empty, System.Text.RegularExpressions.RegexOptions.IgnoreCase | System.Text.RegularExpressions.RegexOptions.CultureInvariant | System.Text.RegularExpressions.RegexOptions.RightToLeft);
+                            _freeText = System.Text.RegularExpressions.Regex.Replace(_freeText, System.Text.RegularExpressions.Regex.Escape(fld.Name + ":") + "\"?" + System.Text.RegularExpressions.Regex.Escape(matchedValue) + "\"?", string.Empty, System.Text.RegularExpressions.RegexOptions.IgnoreCase | System.Text.RegularExpressions.RegexOptions.CultureInvariant | System.Text.RegularExpressions.RegexOptions.RightToLeft);
                         }
                     }
                 }

@@ -586,7 +586,7 @@ namespace BraleTo.SharePoint.PeopleDirectory.Common
                     {
                         list = web.GetList(strUrl);
                     }
-                    catch (Exception ex) { ex.ToString(); }
+                    catch (Exception ex) { Diagnostics.TraceProvider.WriteTrace(ex, typeof(Utilities)); }
                     return list;
                 }
             }

@@ -453,6 +453,7 @@ namespace BraleTo.SharePoint.PeopleDirectory.Data
             }
             catch
             {
+                throw;
             }
 
             return list;

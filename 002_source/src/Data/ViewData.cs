@@ -177,7 +177,7 @@ namespace BraleTo.SharePoint.PeopleDirectory.Data
             }
             catch (Exception)
             {
-                return -1;
+                throw;
             }
         }
         
@@ -200,6 +200,7 @@ namespace BraleTo.SharePoint.PeopleDirectory.Data
             }
             catch (SPException)
             {
+                throw;
             }
             catch (Exception)
             {

@@ -99,7 +99,7 @@ namespace BraleTo.SharePoint.PeopleDirectory.Pages
 
                 string displayName = txtDisplayName.Text.Trim();
                 if (string.IsNullOrEmpty(displayName))
-                    displayName = txtPropertyName.Text;
+                    displayName = txtPropertyName.Text.Trim();
 
                 FieldCollection.AddProperty(txtPropertyName.Text.Trim(), displayName, chkIsMultiValued.Checked);
                 ResetControls();
@@ -161,7 +161,7 @@ namespace BraleTo.SharePoint.PeopleDirectory.Pages
             {
                 if (!string.IsNullOrEmpty(SourceUrl))
                 {
-                    Response.Redirect(IsLocalUrl(SourceUrl) ? SourceUrl : CurrentContextUrl);
+                    Response.Redirect(IsLocalUrl(SourceUrl) ? SourceUrl : CurrentContextUrl, false);
                 }
             }
             catch (Exception ex)

@@ -296,7 +296,7 @@ namespace BraleTo.SharePoint.PeopleDirectory.WebParts
                                 }
                             }
 
-                            ddl.Items.Insert(0, li);
+                            ddl.Items.Insert(0, new ListItem(li.Text, li.Value));
 
                             TableRow tr3 = new TableRow();
                             TableCell tc5 = new TableCell();

@@ -747,6 +747,7 @@ namespace BraleTo.SharePoint.PeopleDirectory.WebParts
             catch (Exception ex)
             {
                 this._message.Text = (string)(HttpContext.GetGlobalResourceObject("VelnoVo", "WebPart_Result_ErrorMsgStd", CultureInfo.CurrentCulture));
+                this._message.RenderControl(writer);
                 TraceProvider.WriteTrace(ex, this.GetType());
             }
         }
@@ -958,7 +959,7 @@ namespace BraleTo.SharePoint.PeopleDirectory.WebParts
                     string returnUrl = this.AppendCurrentPageinfoToUrl(this.Page.Request.QueryString, 1, e.SortExpression, so);
 
                     //redirects to new page after getting page url 
-                    this.Page.Response.Redirect(returnUrl);
+                    this.Page.Response.Redirect(returnUrl, false);
                     this._isSorting = true;
                 }
             }
